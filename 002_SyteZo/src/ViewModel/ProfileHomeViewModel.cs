@@ -1,0 +1,6 @@
+namespace SyteZo.ViewModel
+{
+    public class ProfileHomeViewModel : ViewModelBase
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace SyteZo.Views.Digitation
+{
+    public partial class DigitationFormRegisterContrasteView : Window
+    {
+    }
+}
