@@ -1,5 +1,4 @@
 using SyteZo.Models;
-using SyteZo.Services;
 using MySql.Data.MySqlClient;
 using System;
 using System.Collections.Generic;
@@ -8,7 +7,7 @@ using System.Linq;
 
 namespace SyteZo.Repositories
 {
-    public class DigitationContrasteRepository : RepositoryBase, IDigitationContrasteRepository
+    public partial class DigitationContrasteRepository : RepositoryBase, IDigitationContrasteRepository
     {
 	
 	   /// <summary>

@@ -7,7 +7,7 @@ using MySql.Data.MySqlClient;
 
 namespace SyteZo.Repositories
 {
-    public class DigitationContrasteRepository : RepositoryBase, IDigitationContrasteRepository
+    public partial class DigitationContrasteRepository : RepositoryBase, IDigitationContrasteRepository
     {
         /// <summary>
         /// Finds the exit that issued a given installed serial to a technician for a given

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Data;
 using System.Text;
 using SyteZo.Models;
-using SyteZo.Services;
 using MySql.Data.MySqlClient;
 
 namespace SyteZo.Repositories

@@ -240,15 +240,15 @@ namespace SyteZo.ViewModel
             _mainViewModel = mainViewModel;
             // Update and Search call ListarPrimary directly and skip the 100 ms delay that Listar
             // adds.
-            UpdateCommand = new RelayCommand(async _ => await ListarPrimary());
-            SearchCommand = new RelayCommand(async _ => await ListarPrimary());
-            IngresoAddCommand = new RelayCommand(c => OpenIngresoAddDialog());
-            SalidaAddCommand = new RelayCommand(c => OpenSalidaAddDialog());
-            LiquidacionMaterialesCommand = new RelayCommand(c => OpenLiquidacionMaterialesDialog());
-            MaterialesListCommand = new RelayCommand(c => OpenMaterialListDialog());
-            IngresoListSerieImportCommand = new RelayCommand(c => OpenIngresoListSerieImportDialog());
-            VerTransaccionCommand = new RelayCommand(c => OpenVerTransaccionDialog());
-            SeriesMaterialesCommand = new RelayCommand(c => OpenSeriesMaterialesDialog());
+            UpdateCommand = new ViewModelCommand(async _ => await ListarPrimary());
+            SearchCommand = new ViewModelCommand(async _ => await ListarPrimary());
+            IngresoAddCommand = new ViewModelCommand(c => OpenIngresoAddDialog());
+            SalidaAddCommand = new ViewModelCommand(c => OpenSalidaAddDialog());
+            LiquidacionMaterialesCommand = new ViewModelCommand(c => OpenLiquidacionMaterialesDialog());
+            MaterialesListCommand = new ViewModelCommand(c => OpenMaterialListDialog());
+            IngresoListSerieImportCommand = new ViewModelCommand(c => OpenIngresoListSerieImportDialog());
+            VerTransaccionCommand = new ViewModelCommand(c => OpenVerTransaccionDialog());
+            SeriesMaterialesCommand = new ViewModelCommand(c => OpenSeriesMaterialesDialog());
             LoadInitialData();
         }
         /// <summary>

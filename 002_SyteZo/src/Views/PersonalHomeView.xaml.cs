@@ -1,6 +1,5 @@
 using SyteZo.Models;
 using SyteZo.Repositories;
-using SyteZo.Views.Job;
 using SyteZo.Views.Personal;
 using System;
 using System.Collections.ObjectModel;

@@ -1,4 +1,4 @@
-using SyteZo.ViewModels;
+using SyteZo.ViewModel;
 using System.Windows.Controls;
 
 namespace SyteZo.Views

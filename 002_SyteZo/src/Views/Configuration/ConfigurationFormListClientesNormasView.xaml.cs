@@ -9,7 +9,6 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using SyteZo.Models;
 using SyteZo.Repositories;
-using SyteZo.Views.Create;
 
 namespace SyteZo.Views.Configuration
 {

@@ -3,11 +3,9 @@ using System.Windows;
 using System.Windows.Input;
 using System.ComponentModel;
 using System.Windows.Controls;
-using AlleVel.Functions;
 using System.Windows.Interop;
 using SyteZo.Models;
 using SyteZo.Repositories;
-using SyteZo.Helpers;
 
 namespace SyteZo.Views.Digitation
 {

@@ -7,10 +7,8 @@ using ClosedXML.Excel;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using SyteZo.Models;
-using AlleVel.Functions;
 using System.Windows.Interop;
 using SyteZo.Repositories;
-using SyteZo.Helpers;
 
 namespace SyteZo.Views.Digitation
 {

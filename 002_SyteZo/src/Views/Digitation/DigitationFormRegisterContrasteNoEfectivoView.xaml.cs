@@ -4,7 +4,6 @@
  * @version: 1.0.0
  */
 
-using SyteZo.Extensions;
 using SyteZo.Models;
 using SyteZo.Repositories;
 using SyteZo.Views;

@@ -1,9 +1,7 @@
 using ClosedXML.Excel;
 using SyteZo.Models;
 using SyteZo.Repositories;
-using SyteZo.Services;
-using SyteZo.Services.RunTask;
-using SyteZo.ViewModels;
+using SyteZo.ViewModel;
 using System;
 using System.ComponentModel;
 using System.Data.SqlClient;

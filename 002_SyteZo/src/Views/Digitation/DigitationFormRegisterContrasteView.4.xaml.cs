@@ -1,7 +1,5 @@
-using SyteZo.Controllers;
 using SyteZo.Models;
-using SyteZo.Utils;
-using SyteZo.ViewModels;
+using SyteZo.ViewModel;
 using MaterialDesignThemes.Wpf;
 using MySql.Data.MySqlClient;
 using System;

@@ -1,7 +1,5 @@
+using SyteZo.Core;
 using SyteZo.Models;
-using SyteZo.Repositories.Digitation;
-using SyteZo.Repositories.Verifications;
-using SyteZo.Views.Verifications;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,8 +1,6 @@
 using ExcelDataReader;
-using SyteZo.Helpers;
 using SyteZo.Models;
-using SyteZo.ViewModels;
-using SyteZo.ViewModels.Digitation;
+using SyteZo.ViewModel;
 using System;
 using System.Linq;
 using System.Windows;

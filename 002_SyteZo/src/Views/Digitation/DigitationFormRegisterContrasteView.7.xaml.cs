@@ -1,17 +1,11 @@
 using SyteZo.Models;
-using SyteZo.Utils;
-using SyteZo.ViewModels;
-using SyteZo.Views.Proyecto;
+using SyteZo.ViewModel;
 using System;
 using System.Security.Policy;
 using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using static SyteZo.Models.DigitationModel;
-using static SyteZo.Models.ProyeccionProyectoModel;
-using static SyteZo.Models.RegistroProduccion;
-using static SyteZo.Models.StorageModel;
 
 namespace SyteZo.Views.Digitation
 {

@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using static SyteZo.EnvironmentGlobal.AppConfig;
 
 namespace SyteZo.Views.Digitation
 {

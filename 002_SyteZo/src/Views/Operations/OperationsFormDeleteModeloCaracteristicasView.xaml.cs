@@ -120,7 +120,7 @@ namespace SyteZo.Views.Operations
                 // These visibility checks depend on the block above having run first.
                 if (inputHilos.Visibility == Visibility.Visible) comboHilos.SelectedValue = modeloCaract.HilosId;
                 if (inputConstante.Visibility == Visibility.Visible) txtConstante.Text = modeloCaract.Constante.ToString();
-                if (inputConstanteUnidadMedida.Visibility == Visibility.Visible) comboUnidadMedida.SelectedValue = modeloCaract.UnidadMedidaId;
+                if (inputConstanteUnidadMedida.Visibility == Visibility.Visible) this.comboUnidadMedida.SelectedValue = modeloCaract.UnidadMedidaId;
             }
 
             // With a null permission, the default PermissionModel is still passed on to the list

@@ -111,7 +111,7 @@ namespace SyteZo.Views.Store
                 MessageBox.Show("El campo de Fecha Desde no puede estar vacío.");
                 return;
             }
-            else if (!DateTime.TryParseExact(txtFechaDesde.Text, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime fechaDesde))
+            if (!DateTime.TryParseExact(txtFechaDesde.Text, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime fechaDesde))
             {
                 MessageBox.Show("Fecha Desde: Seleccione una fecha en formato dd/MM/yyyy.");
                 return;
@@ -122,7 +122,7 @@ namespace SyteZo.Views.Store
                 MessageBox.Show("El campo de Fecha Hasta no puede estar vacío.");
                 return;
             }
-            else if (!DateTime.TryParseExact(txtFechaHasta.Text, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime fechaHasta))
+            if (!DateTime.TryParseExact(txtFechaHasta.Text, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime fechaHasta))
             {
                 MessageBox.Show("Fecha Hasta: Seleccione una fecha en formato dd/MM/yyyy.");
                 return;
@@ -264,7 +264,7 @@ namespace SyteZo.Views.Store
                 MessageBox.Show("El campo de Fecha Desde no puede estar vacío.");
                 return;
             }
-            else if (!DateTime.TryParseExact(txtFechaDesde.Text, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime fechaDesde))
+            if (!DateTime.TryParseExact(txtFechaDesde.Text, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime fechaDesde))
             {
                 MessageBox.Show("Fecha Desde: Seleccione una fecha en formato dd/MM/yyyy.");
                 return;
@@ -275,7 +275,7 @@ namespace SyteZo.Views.Store
                 MessageBox.Show("El campo de Fecha Hasta no puede estar vacío.");
                 return;
             }
-            else if (!DateTime.TryParseExact(txtFechaHasta.Text, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime fechaHasta))
+            if (!DateTime.TryParseExact(txtFechaHasta.Text, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime fechaHasta))
             {
                 MessageBox.Show("Fecha Hasta: Seleccione una fecha en formato dd/MM/yyyy.");
                 return;

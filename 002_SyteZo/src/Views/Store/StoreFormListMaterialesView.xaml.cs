@@ -1,4 +1,3 @@
-using SyteZo.Classes;
 using SyteZo.Models;
 using SyteZo.Repositories;
 using System;

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using static SyteZo.Models.AuthModels;
 using Image = System.Windows.Controls.Image;
 using MessageBox = System.Windows.MessageBox;
 using System.ComponentModel;
