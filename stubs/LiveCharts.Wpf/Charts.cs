@@ -72,7 +72,9 @@ namespace LiveCharts.Wpf
     public class Axis : FrameworkElement
     {
         public static readonly DependencyProperty LabelsProperty = DependencyProperty.Register(
-            "Labels", typeof(IList<string>), typeof(Axis), new PropertyMetadata(null));
+            "Labels", typeof(IList<string>), typeof(Axis), new PropertyMetadata(null, (d, e) => ((Axis)d).Owner?.InvalidateVisual()));
+
+        internal Chart Owner { get; set; }
 
         public IList<string> Labels
         {
@@ -163,6 +165,19 @@ namespace LiveCharts.Wpf
     {
         public AxesCollection AxisX { get; set; } = new AxesCollection();
         public AxesCollection AxisY { get; set; } = new AxesCollection();
+
+        public CartesianChart()
+        {
+            // Los ejes no están en el árbol visual: reciben el DataContext del gráfico para sus bindings.
+            DataContextChanged += (s, e) =>
+            {
+                foreach (var axis in AxisX.Concat(AxisY))
+                {
+                    axis.Owner = this;
+                    axis.DataContext = e.NewValue;
+                }
+            };
+        }
 
         protected override void OnRender(DrawingContext dc)
         {
