@@ -203,8 +203,8 @@ namespace SyteZo.Views.Operations
                         myRepository.Edit(model);
 
                         //Validar Si existe dicho registro
-                        var ValidateEdit2 = myRepository.ValidateEdit(model);
-                        // After the update, the same check returning true counts as success.
+                        var ValidateEdit2 = myRepository.Validate(model);
+                        // Con Id > 0, Validate busca solo este registro: true confirma los valores guardados.
                         if (ValidateEdit2)
                         {
                             StateEdit = true;

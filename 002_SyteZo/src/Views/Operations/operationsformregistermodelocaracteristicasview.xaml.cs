@@ -185,8 +185,8 @@ namespace SyteZo.Views.Operations
 
         void capturarDatos()
         {
-            // SelectedValue is unboxed to int through SelectedValuePath Id. A null value throws
-            // here, and the catch in worker_DoWork reports it.
+            // SelectedValue da el TipoId, ClaseId, FaseId, HilosId o UnidadMedidaId del ítem elegido.
+            // Un valor nulo lanza aquí y lo informa el catch de worker_DoWork.
             datos.ModeloId = Int32.Parse(txtModeloId.Text); datos.TipoId = (int)comboTipo.SelectedValue;
             datos.ClaseId = (int)comboClase.SelectedValue; datos.FaseId = (int)comboFase.SelectedValue;
             datos.CorrienteMin = txtCorrienteMin.Text; datos.CorrienteMax = txtCorrienteMax.Text;
