@@ -343,6 +343,9 @@ namespace SyteZo.ViewModel
         private void LoadInitialData()
         {
             var permisos = _permissionRepository.GetByPermission(_moduleId, _mainViewModel.CurrentUserAccount.PermissionId);
+            // Sin fila de permisos para el módulo, las acciones quedan ocultas.
+            MenuIngresosVisibility = Visibility.Collapsed;
+            MenuSalidaVisibility = Visibility.Collapsed;
             if (permisos != null)
             {
                 _userPermissions = permisos;
@@ -374,7 +377,8 @@ namespace SyteZo.ViewModel
         }
         private void LoadSubCategoriasComboBox()
         {
-            if (SelectedCategoria.CategoriaId < 1) return;
+            // "Mostrar Todo" también quita el filtro de subcategoría.
+            if (SelectedCategoria.CategoriaId < 1) { SubCategorias = new ObservableCollection<StoreMaterialModel> { new StoreMaterialModel { SubCategoriaId = 0, SubCategoria = "Mostrar Todo" } }; SelectedSubCategoria = SubCategorias.FirstOrDefault(); return; }
 
             Console.WriteLine("Cargando SubCategorías para la Categoría ID: " + SelectedCategoria.CategoriaId.ToString());
 

@@ -492,6 +492,8 @@ namespace SyteZo.Views.Store
             panelLoadingText.Visibility = Visibility.Collapsed;
             panelContinuar.Visibility = Visibility.Visible;
             txtTotalImport.Text = totalRegistros;
+            // Vista previa: se enlaza al terminar la lectura, ya en el hilo de la interfaz.
+            registrosDataGrid.ItemsSource = _listar;
             // The bar goes straight to 100 once the sheet is read. There are no intermediate
             // steps.
             ProgressBarTotal.Value = 100;
@@ -613,6 +615,8 @@ namespace SyteZo.Views.Store
                         }
                     }
                     datosImportacion.AlmacenId = getId;
+                    // El almacén ya existe (hallado o recién creado): no se vuelve a crear abajo.
+                    ExisteAlmacen = true;
 
                     // An import name may be used only once per warehouse. A repeated name stops
                     // here, before any serial is saved.
@@ -688,9 +692,7 @@ namespace SyteZo.Views.Store
                         MaterialId = datosImportacion.MaterialId
                     };
 
-                    // ExisteAlmacen reflects the material chosen in the form. When that material
-                    // had no warehouse, a material code is needed to create one for the stock
-                    // entry.
+                    // ExisteAlmacen ya es true desde arriba: no se crea una segunda fila de almacén.
                     if (!ExisteAlmacen && string.IsNullOrEmpty(datosImportacion.CodigoMaterial))
                     {
                         StateText = "Ingrese un Código De Material válido.";

@@ -73,6 +73,10 @@ namespace SyteZo.Views.Store
             PermissionEditar = myPermission.PermissionEditar;
             PermissionEliminar = myPermission.PermissionEliminar;
 
+            // Registrar y la columna Editar solo con el permiso en "Visible".
+            btnRegister.Visibility = (PermissionRegistrar == "Visible") ? Visibility.Visible : Visibility.Collapsed;
+            columnAcciones.Visibility = (PermissionEditar == "Visible") ? Visibility.Visible : Visibility.Collapsed;
+
             // The handlers are attached before Listar below starts the worker for the first load.
             worker.DoWork += new DoWorkEventHandler(worker_DoWork);
             worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);

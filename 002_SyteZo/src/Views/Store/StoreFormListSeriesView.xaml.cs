@@ -135,10 +135,11 @@ namespace SyteZo.Views.Store
             // Estado desde RadioButtons
             if (rdbFilterTodo.IsChecked == true) f.Estado = string.Empty;
             // The radio buttons share one group, so at most one of these assignments applies. The
-            // codes are 0 free, 1 used and 2 installed.
+            // codes are 0 free and 1 used.
             if (rdbFilterLibres.IsChecked == true) f.Estado = "0";
             if (rdbFilterUtilizados.IsChecked == true) f.Estado = "1";
-            if (rdbFilterInstalados.IsChecked == true) f.Estado = "2";
+            // Instalados: series con registro de producción (filtro Instalado del repositorio).
+            if (rdbFilterInstalados.IsChecked == true) f.Instalado = "1";
 
             // Combos (nullable-safe)
             if (comboMaterial.SelectedIndex > -1 && comboMaterial.SelectedValue != null)

@@ -311,8 +311,7 @@ namespace SyteZo.Views.Store
                 if (_listar.Count > 0)
                 {
                     registrosDataGrid.Visibility = Visibility.Visible;
-                    // The grid's ItemsSource binds to its DataContext, and columns are generated
-                    // from the model's properties.
+                    // The grid's ItemsSource binds to its DataContext.
                     registrosDataGrid.DataContext = _listar;
                     txtRegistros.Visibility = Visibility.Visible;
                     txtRegistros.Text = _listar.Count.ToString() + " Registros Cargados";

@@ -163,6 +163,8 @@ namespace SyteZo.Views.Store
         private int AlmacenId() { int almacenId = -1; int materialId = (int)comboMaterial.SelectedValue; StoreMaterialModel temp = new StoreMaterialModel { ClienteId = IdCliente, MaterialId = materialId, ProyectoId = IdProyecto }; almacenId = myRepository.GetAlmacen(temp); return almacenId; }
         private void btnGuardar_Click(object sender, RoutedEventArgs e)
         {
+            // Cada intento de guardado parte sin las series de un intento anterior.
+            _listar.Clear();
             validarCampos();
 
             // A hidden series panel means quantity mode. A visible panel means the typed ranges

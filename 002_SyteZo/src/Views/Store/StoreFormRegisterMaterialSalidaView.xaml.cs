@@ -467,6 +467,9 @@ namespace SyteZo.Views.Store
         /// </summary>
         private void btnGuardar_Click(object sender, RoutedEventArgs e)
         {
+            // Cada intento de guardado parte sin las series de un intento anterior.
+            _listar.Clear();
+
             // Validar técnico seleccionado
             if (!ValidarTecnicoSeleccionado())
                 return;
