@@ -64,7 +64,7 @@ namespace SyteZo.Repositories
                                     _data.Usuario = reader["Usuario"].ToString();
                                     _data.Permiso = reader["Permiso"].ToString();
                                     _data.FechaRegistro = reader["FechaRegistro"].ToString();
-                                    _data.Estado = reader["Estado"].ToString() == "1" ? "Activo; " :  "Desactivado";
+                                    _data.Estado = reader["Estado"].ToString() == "1" ? "Activo" :  "Desactivado";
                                     _data.EstadoIcon = reader["Estado"].ToString() == "1" ? "A": "D";
                                     _data.EstadoColor = reader["Estado"].ToString() == "1" ? "#239B56": "#BCBEE0";
                                     _data.EstadoColorFont = _data.EstadoColor == "#BCBEE0" ? "#5D5E63" : "#FFFFFF";

@@ -31,7 +31,7 @@ namespace SyteZo.Repositories
                     // the SQL never uses.
                     if (_dataSearch != "")
                     {
-                        _extraFilter += " where SMOD_Nombre like @search or SMOD_NombreComercial like @search";
+                        _extraFilter += " where SMOD_Nombre like @search or SMOD_NombreComercial like @search ";
                     }
 
                     command.CommandText = "select SMOD_Id as Id, SMOD_Nombre as Nombre, SMOD_NombreComercial as NombreComercial from S_Modulo " + _extraFilter + "order by SMOD_Id asc ";

@@ -16,6 +16,8 @@ namespace SyteZo.Views
         {
             InitializeComponent();
             myRepository = new ConfigurationHomeRepository();
+            // Carga la lista al abrir, como PersonalHomeView.
+            btnUpDate_Click(null!, null!);
         }
         private void btnRegisterUsuario_Click(object sender, RoutedEventArgs e)
         {

@@ -73,10 +73,10 @@ namespace SyteZo.Views
             // Init stays true until a filter or search text is used; it is never set back to true.
             Init = true;
 
-            btnUpDate_Click(null!, null!);
-
             worker.DoWork += worker_DoWork;
             worker.RunWorkerCompleted += worker_RunWorkerCompleted;
+
+            btnUpDate_Click(null!, null!);
         }
 
         private void btnRegister_Click(object sender, RoutedEventArgs e)

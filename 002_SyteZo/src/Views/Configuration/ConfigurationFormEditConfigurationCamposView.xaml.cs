@@ -274,8 +274,8 @@ namespace SyteZo.Views.Configuration
             myRepository = new ConfigurationConfigurationCamposRepository();
 
             ConfigurationConfigurationCamposModel myModel = new ConfigurationConfigurationCamposModel();
-            // Nothing is saved while any combo has no selection. SelectedValue is the item's Id
-            // through SelectedValuePath.
+            // Nothing is saved while any combo has no selection. SelectedValue is the item's
+            // ExportacionTipoId through SelectedValuePath.
             if (comboExportacionSemanal.SelectedIndex > -1 && comboExportacionImpedimentos.SelectedIndex > -1 && comboExportacionFueraDeClase.SelectedIndex > -1)
             {
                 myModel.Acna = IdAcna;

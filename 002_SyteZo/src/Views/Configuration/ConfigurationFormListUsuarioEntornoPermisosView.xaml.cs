@@ -97,10 +97,10 @@ namespace SyteZo.Views.Configuration
             if (data.Id > 0)
             {
                 // This list closes before the delete form is built; the delete form receives the
-                // access row id, not the user id.
+                // access row id and the user id, to reopen this list.
                 this.Close();
                 int idRegistro = data.Id;
-                ConfigurationFormDeleteUsuarioEntornoPermisosView oView = new ConfigurationFormDeleteUsuarioEntornoPermisosView(idRegistro);
+                ConfigurationFormDeleteUsuarioEntornoPermisosView oView = new ConfigurationFormDeleteUsuarioEntornoPermisosView(idRegistro, data.IdUser);
                 oView.Topmost = true;
                 oView.Topmost = false;
                 oView.Show();

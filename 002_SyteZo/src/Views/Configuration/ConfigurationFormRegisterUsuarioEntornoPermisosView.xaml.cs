@@ -107,7 +107,7 @@ namespace SyteZo.Views.Configuration
         {
             if (comboAnio.SelectedIndex >= 0)
             {
-                // SelectedValuePath is Id, so this unboxes the Id of the chosen year. The
+                // SelectedValuePath is EntornoAnio, so this unboxes the id of the chosen year. The
                 // SelectedIndex guard keeps a null value from reaching the cast.
                 var anioid = (int)comboAnio.SelectedValue;
 

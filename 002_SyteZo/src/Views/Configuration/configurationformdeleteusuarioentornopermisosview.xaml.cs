@@ -13,20 +13,22 @@ namespace SyteZo.Views.Configuration
     {
         /// <summary>
         /// Confirms and removes one user's access to an environment. IdRegistro is that access
-        /// record.
+        /// record; IdUsuario is used only to reopen that user's list.
         /// </summary>
         private int IdRegistro;
+        private int IdUsuario;
         private Boolean StateDelete;
 
         private IConfigurationHomeRepository myRepository;
         private readonly BackgroundWorker worker = new BackgroundWorker();
 
         #region "CONSTRUCTOR"
-        public ConfigurationFormDeleteUsuarioEntornoPermisosView(int _idRegistro)
+        public ConfigurationFormDeleteUsuarioEntornoPermisosView(int _idRegistro, int _idUsuario)
         {
             InitializeComponent();
             myRepository = new ConfigurationHomeRepository();
             IdRegistro = _idRegistro;
+            IdUsuario = _idUsuario;
 
             // Shows the name in the prompt. It stays empty when nothing is found.
             ConfigurationHomeModel name = myRepository.GetByUsuarioEntorno(IdRegistro);
@@ -74,9 +76,9 @@ namespace SyteZo.Views.Configuration
 
         private void btnCancelar_Click(object sender, RoutedEventArgs e)
         {
-            // Cancel, Escape and Finalizar all reopen the access list, passing the same
-            // IdRegistro. Toggling Topmost brings it to the front without pinning it there.
-            ConfigurationFormListUsuarioEntornoPermisosView configurationClientesNormaView = new ConfigurationFormListUsuarioEntornoPermisosView(IdRegistro);
+            // Cancel, Escape and Finalizar all reopen the access list of IdUsuario. Toggling
+            // Topmost brings it to the front without pinning it there.
+            ConfigurationFormListUsuarioEntornoPermisosView configurationClientesNormaView = new ConfigurationFormListUsuarioEntornoPermisosView(IdUsuario);
             configurationClientesNormaView.Topmost = true;
             configurationClientesNormaView.Topmost = false;
             configurationClientesNormaView.Show();

@@ -232,8 +232,8 @@ namespace SyteZo.Views.Personal
                     this.myRepository = new PersonalHomeRepository();
                     PersonalHomeModel myModel = new PersonalHomeModel();
 
-                    // The casts take each item's Id as an int. btnGuardar_Click has already made
-                    // sure every combo has a selection.
+                    // The casts take each item's *Id property (its SelectedValuePath) as an int.
+                    // btnGuardar_Click has already made sure every combo has a selection.
                     myModel.ClienteId = (int)this.comboCliente.SelectedValue;
                     myModel.Nombre = this.capitalizeText(this.txtNombre1.Text);
                     myModel.SegundoNombre = this.capitalizeText(this.txtNombre2.Text);
