@@ -88,7 +88,7 @@ namespace SyteZo.Repositories
                                     dato.FechaActualizacion = reader["FechaUpdate"].ToString();
 
                                     //Botones para operaciones
-                                    dato.PermissionEliminar = dato.TotalRegistrosUtilizados > 0 ? "Collapsed" : dato.PermissionEliminar;
+                                    dato.PermissionEliminar = dato.TotalRegistrosUtilizados > 0 ? "Collapsed" : _permissions.PermissionEliminar;
                                     dato.PermissionEditar = _permissions.PermissionEditar;
                                     listDigitationImport.Add(dato);
                                 }

@@ -50,8 +50,8 @@ namespace SyteZo.Views.Digitation
             IdUser = _idUser;
             IdAcna = _idAcna;
             IdCliente = _idCliente;
-            // The combo shows Anio and uses Id as its SelectedValue, which is cast to int when
-            // building queries.
+            // The combo shows AnioAsignado and uses AnioAsignadoId as its SelectedValue, which is
+            // cast to int when building queries.
             var listAnio = myRepository.GetByAnio(IdUser);
             if (listAnio != null)
             {

@@ -978,8 +978,8 @@ namespace SyteZo.Views.Digitation
                                     row["COORDENADAS"] = itemExcel.ProgramacionCoordenadas != string.Empty ? itemExcel.ProgramacionCoordenadas : string.Empty;
 
                                     // The status depends only on whether an installed-meter serial
-                                    // id is present. Any non-empty value counts as "EJECUTADO".
-                                    row["ESTADO DE CAMBIO (EJECUTADO/PENDIENTE)"] = itemExcel.PdSerieIdInstalado != string.Empty ? "EJECUTADO" : "PENDIENTE";
+                                    // is present. Any non-empty value counts as "EJECUTADO".
+                                    row["ESTADO DE CAMBIO (EJECUTADO/PENDIENTE)"] = itemExcel.PdSerieInstalado != string.Empty ? "EJECUTADO" : "PENDIENTE";
 
                                     // Agregar la fila al DataTable
                                     dataTable.Rows.Add(row);
@@ -1216,7 +1216,7 @@ namespace SyteZo.Views.Digitation
                                         row["LONGITUD"] = string.Empty;
                                     }
 
-                                    row["ESTADO DE CAMBIO (EJECUTADO/PENDIENTE)"] = itemExcel.PdSerieIdInstalado != string.Empty ? "EJECUTADO" : "PENDIENTE";
+                                    row["ESTADO DE CAMBIO (EJECUTADO/PENDIENTE)"] = itemExcel.PdSerieInstalado != string.Empty ? "EJECUTADO" : "PENDIENTE";
 
                                     // Agregar la fila al DataTable
                                     dataTable.Rows.Add(row);

@@ -1116,7 +1116,7 @@ namespace SyteZo.Views.Digitation
             }
         }
         /// <summary>
-        /// SelectedValue is the squad (SelectedValuePath is PdCuadrilla) and must parse as an
+        /// SelectedValue is the squad (SelectedValuePath is CuadrillaId) and must parse as an
         /// integer. A positive squad clears the inspector data and refills it from
         /// GetByCuadrillaPersonal. Zero or below clears it. With no selection, nothing changes.
         /// </summary>
