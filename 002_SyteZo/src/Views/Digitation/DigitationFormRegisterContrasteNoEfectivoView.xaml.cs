@@ -137,6 +137,7 @@ namespace SyteZo.Views.Digitation
                 // Rounded to two decimals, e.g. 123.456 becomes 123.46. The same rounded value is
                 // kept in datosProgramacion.
                 txtConsumo.Text = Math.Round(resultRepository.ConsumoPromedio, 2).ToString();
+                txtLectura.Text = resultRepository.ProgramacionLectura.Trim().ToString();
                 txtSemana.Text = "Importación "+resultRepository.Semana.Trim().ToString();
 
                 //datos programados
