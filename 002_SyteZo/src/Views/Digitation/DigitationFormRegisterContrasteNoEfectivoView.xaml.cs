@@ -137,6 +137,7 @@ namespace SyteZo.Views.Digitation
                 // Rounded to two decimals, e.g. 123.456 becomes 123.46. The same rounded value is
                 // kept in datosProgramacion.
                 txtConsumo.Text = Math.Round(resultRepository.ConsumoPromedio, 2).ToString();
+                txtLectura.Text = resultRepository.ProgramacionLectura.Trim().ToString();
                 txtSemana.Text = "Importación "+resultRepository.Semana.Trim().ToString();
 
                 //datos programados
@@ -1116,7 +1117,7 @@ namespace SyteZo.Views.Digitation
             }
         }
         /// <summary>
-        /// SelectedValue is the squad (SelectedValuePath is PdCuadrilla) and must parse as an
+        /// SelectedValue is the squad (SelectedValuePath is CuadrillaId) and must parse as an
         /// integer. A positive squad clears the inspector data and refills it from
         /// GetByCuadrillaPersonal. Zero or below clears it. With no selection, nothing changes.
         /// </summary>
