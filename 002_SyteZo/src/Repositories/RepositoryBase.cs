@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Windows;
 using MySql.Data.MySqlClient;
 using SyteZo.Models;
@@ -11,7 +12,8 @@ namespace SyteZo.Repositories
 
         public RepositoryBase()
         {
-            _connectionString = "SERVER=203.0.113.10;PORT=3306;DATABASE=app_database;UID=<db-user>;PASSWORD=<db-password>;";
+            // Cadena de conexión tomada de App.config (SelviViaApp.exe.config)
+            _connectionString = ConfigurationManager.ConnectionStrings["SyteZo"].ConnectionString;
         }
 
         protected MySqlConnection GetConnection()
