@@ -3,7 +3,8 @@
 # del código C# de 002_SyteZo/src. Se ejecuta desde la raíz del repositorio (como root):
 #   bash 002_SyteZo/db/check.sh
 # SHARED_DIR (por defecto ../shared) es la carpeta que contiene sqlcheck.
-# Base de datos, usuario y contraseña se leen de 002_SyteZo/src/App.config (cadena "SyteZo").
+# Base de datos, usuario y contraseña se leen de 002_SyteZo/src/App.config (cadena "SyteZo");
+# la base se borra y se vuelve a crear en cada ejecución.
 set -euo pipefail
 
 cd "$(dirname "$0")/../.."

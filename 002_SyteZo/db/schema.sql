@@ -433,11 +433,13 @@ CREATE TABLE D_Programacion (
     PRIMARY KEY (DPR_Id)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
+-- RRHH_Id: lo filtra DigitationCertificadoRepository.GetByAll por inspector (c.RRHH_Id).
 CREATE TABLE D_NumeroCertificado (
     DNC_Id INT NOT NULL AUTO_INCREMENT,
     DNC_Numero VARCHAR(50),
     AANO_Id INT,
     ACLI_Id INT,
+    RRHH_Id INT,
     DNC_Fecha DATETIME,
     PRIMARY KEY (DNC_Id)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
