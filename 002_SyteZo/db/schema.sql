@@ -305,6 +305,10 @@ CREATE TABLE AL_AlmacenCliente (
     PRIMARY KEY (ALA_Id)
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
+-- Los almacenes se insertan por proyecto; el cliente (que filtran Dashboard y Digitación) es el del proyecto.
+CREATE TRIGGER AL_AlmacenCliente_Cliente BEFORE INSERT ON AL_AlmacenCliente FOR EACH ROW
+    SET NEW.ACLI_Id = IFNULL(NEW.ACLI_Id, (SELECT p.ACLI_Id FROM AL_Proyecto p WHERE p.ALP_Id = NEW.ALP_Id));
+
 CREATE TABLE AL_Ingreso (
     ALI_Id INT NOT NULL AUTO_INCREMENT,
     ALA_Id INT,
