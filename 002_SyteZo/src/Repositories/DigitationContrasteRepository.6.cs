@@ -133,10 +133,9 @@ namespace SyteZo.Repositories
                 cmd.Parameters.AddWithValue("@corrienteMaxInstalado", (!string.IsNullOrEmpty(datos.PdCorrienteMaxInstalado) ? datos.PdCorrienteMaxInstalado : null));
                 cmd.Parameters.AddWithValue("@faseInstalado", (!string.IsNullOrEmpty(datos.PdFaseInstalado) ? datos.PdFaseInstalado : null));
                 cmd.Parameters.AddWithValue("@serieInstalado", (!string.IsNullOrEmpty(datos.PdSerieInstalado) ? datos.PdSerieInstalado : null));
-                // The material id for the installed meter comes from the serial's id property, not
-                // from a material property. It is the value that links the installed meter to an
-                // ALM row.
-                cmd.Parameters.AddWithValue("@IdMaterialInstalado", (!string.IsNullOrEmpty(datos.PdSerieIdInstalado) ? datos.PdSerieIdInstalado : null));
+                // The material id for the installed meter is the one found for its serial, as in
+                // Add. It is the value that links the installed meter to an ALM row.
+                cmd.Parameters.AddWithValue("@IdMaterialInstalado", (!string.IsNullOrEmpty(datos.PdMaterialSerieIdInstalado) ? datos.PdMaterialSerieIdInstalado : null));
                 cmd.Parameters.AddWithValue("@anioFabricacionInstalado", (!string.IsNullOrEmpty(datos.PdAnioFabricacionInstalado) ? datos.PdAnioFabricacionInstalado : null));
                 cmd.Parameters.AddWithValue("@lecturaInstalado", (!string.IsNullOrEmpty(datos.PdLecturaInstalado) ? datos.PdLecturaInstalado : null));
 

@@ -216,7 +216,7 @@ namespace SyteZo.Views.Digitation
         /// <summary>
         /// Empties one meter-box field, chosen by campo with the same numbering as
         /// validateItemCajaPortamedidor, in both the control and datosProduccion. For the combos
-        /// the item list is dropped too, so the combo stays empty until its items are set again.
+        /// ItemsSource is released too; the fixed items PanelInicial adds stay in the list.
         /// Skipped while loadInit is set.
         /// </summary>
         private void LimpiarCamposItemCajaPortamedidor(int campo)
@@ -226,7 +226,7 @@ namespace SyteZo.Views.Digitation
                 if (campo == 1)
                 {
                     // ItemsSource is released before SelectedIndex and Text are reset, which
-                    // leaves an editable combo with no list and no typed text.
+                    // leaves an editable combo with no selection and no typed text.
                     this.comboUbicacionCajaPortamedidor.ItemsSource = null;
 
                     this.comboUbicacionCajaPortamedidor.SelectedIndex = -1;

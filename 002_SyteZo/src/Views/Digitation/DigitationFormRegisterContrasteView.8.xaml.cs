@@ -137,8 +137,8 @@ namespace SyteZo.Views.Digitation
                                 //se crean los objetos y se ingrean al combo fase.
                                 List<object> iEnum = new List<object>
                                 {
-                                    new { Id = 1, Nombre="Monofásico" },
-                                    new { Id = 2, Nombre="Trifásico" },
+                                    new { Id = 1, Fase="Monofásico" },
+                                    new { Id = 2, Fase="Trifásico" },
                                 };
                                 comboFaseRetirado.ItemsSource = iEnum;
                             }
@@ -190,7 +190,7 @@ namespace SyteZo.Views.Digitation
                 this.datosProduccion.PdMarcaRetiradoAbreviatura = string.Empty;
                 this.datoNoCoincide = this.DeleteItemArrayWithList(this.datoNoCoincide,"Marca");
 
-                if (!this.loadInit) LimpiarCamposItemMedidorInstalado(1);
+                if (!this.loadInit) LimpiarCamposItemMedidorRetirado(1);
             }
             // This runs on every path, including an unchanged brand, so the item state for
             // position 1 is always recomputed.

@@ -103,6 +103,10 @@ namespace SyteZo.Views.Digitation
             this.PermissionEditar = myPermission.PermissionEditar;
             this.PermissionEliminar = myPermission.PermissionEliminar;
 
+            // Se enlazan una sola vez, así cada guardado corre el mismo DoWork y su cierre.
+            worker.DoWork += worker_DoWork;
+            worker.RunWorkerCompleted += worker_RunWorkerCompleted;
+
             // Comes after InitializeComponent so the named controls exist. It runs before the
             // window is shown.
             this.txtFechaContraste.Focus();

@@ -244,8 +244,8 @@ namespace SyteZo.Views.Digitation
 
         /// <summary>
         /// Shows or hides the required-field labels of the twelve numbered rows. It does nothing
-        /// while loadInit is set. A label is only shown when campo is 1; any other value hides
-        /// every label.
+        /// while loadInit is set. A row's labels are only shown when campo is that row's number;
+        /// the other rows' labels are hidden.
         /// </summary>
         private void validateItemMaterialNorte(int campo)
         {
@@ -274,7 +274,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial01Cantidad.Visibility = Visibility.Hidden;
                 }
 
-                if (this.comboMaterial02.SelectedIndex > -1 && this.datosProduccion.PdMaterial02IdMaterialInstalado == string.Empty && campo == 1)
+                if (this.comboMaterial02.SelectedIndex > -1 && this.datosProduccion.PdMaterial02IdMaterialInstalado == string.Empty && campo == 2)
                 {
                     this.errorMessageMaterial02.Visibility = Visibility.Visible;
                 }
@@ -283,7 +283,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial02.Visibility = Visibility.Hidden;
                 }
 
-                if ((txtMaterial02Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial02CantidadInstalado == string.Empty) && this.comboMaterial02.SelectedIndex > -1 && campo == 1)
+                if ((txtMaterial02Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial02CantidadInstalado == string.Empty) && this.comboMaterial02.SelectedIndex > -1 && campo == 2)
                 {
                     this.errorMessageMaterial02Cantidad.Visibility = Visibility.Visible;
                 }
@@ -292,7 +292,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial02Cantidad.Visibility = Visibility.Hidden;
                 }
 
-                if (this.comboMaterial03.SelectedIndex > -1 && this.datosProduccion.PdMaterial03IdMaterialInstalado == string.Empty && campo == 1)
+                if (this.comboMaterial03.SelectedIndex > -1 && this.datosProduccion.PdMaterial03IdMaterialInstalado == string.Empty && campo == 3)
                 {
                     this.errorMessageMaterial03.Visibility = Visibility.Visible;
                 }
@@ -301,7 +301,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial03.Visibility = Visibility.Hidden;
                 }
 
-                if ((txtMaterial03Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial03CantidadInstalado == string.Empty) && this.comboMaterial03.SelectedIndex > -1 && campo == 1)
+                if ((txtMaterial03Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial03CantidadInstalado == string.Empty) && this.comboMaterial03.SelectedIndex > -1 && campo == 3)
                 {
                     this.errorMessageMaterial03Cantidad.Visibility = Visibility.Visible;
                 }
@@ -310,7 +310,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial03Cantidad.Visibility = Visibility.Hidden;
                 }
 
-                if (this.comboMaterial04.SelectedIndex > -1 && this.datosProduccion.PdMaterial04IdMaterialInstalado == string.Empty && campo == 1)
+                if (this.comboMaterial04.SelectedIndex > -1 && this.datosProduccion.PdMaterial04IdMaterialInstalado == string.Empty && campo == 4)
                 {
                     this.errorMessageMaterial04.Visibility = Visibility.Visible;
                 }
@@ -319,7 +319,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial04.Visibility = Visibility.Hidden;
                 }
 
-                if ((txtMaterial04Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial04CantidadInstalado == string.Empty) && this.comboMaterial04.SelectedIndex > -1 && campo == 1)
+                if ((txtMaterial04Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial04CantidadInstalado == string.Empty) && this.comboMaterial04.SelectedIndex > -1 && campo == 4)
                 {
                     this.errorMessageMaterial04Cantidad.Visibility = Visibility.Visible;
                 }
@@ -328,7 +328,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial04Cantidad.Visibility = Visibility.Hidden;
                 }
 
-                if (this.comboMaterial05.SelectedIndex > -1 && this.datosProduccion.PdMaterial05IdMaterialInstalado == string.Empty && campo == 1)
+                if (this.comboMaterial05.SelectedIndex > -1 && this.datosProduccion.PdMaterial05IdMaterialInstalado == string.Empty && campo == 5)
                 {
                     this.errorMessageMaterial05.Visibility = Visibility.Visible;
                 }
@@ -337,7 +337,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial05.Visibility = Visibility.Hidden;
                 }
 
-                if ((txtMaterial05Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial05CantidadInstalado == string.Empty) && this.comboMaterial05.SelectedIndex > -1 && campo == 1)
+                if ((txtMaterial05Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial05CantidadInstalado == string.Empty) && this.comboMaterial05.SelectedIndex > -1 && campo == 5)
                 {
                     this.errorMessageMaterial05Cantidad.Visibility = Visibility.Visible;
                 }
@@ -346,7 +346,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial05Cantidad.Visibility = Visibility.Hidden;
                 }
 
-                if (this.comboMaterial06.SelectedIndex > -1 && this.datosProduccion.PdMaterial06IdMaterialInstalado == string.Empty && campo == 1)
+                if (this.comboMaterial06.SelectedIndex > -1 && this.datosProduccion.PdMaterial06IdMaterialInstalado == string.Empty && campo == 6)
                 {
                     this.errorMessageMaterial06.Visibility = Visibility.Visible;
                 }
@@ -355,7 +355,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial06.Visibility = Visibility.Hidden;
                 }
 
-                if ((txtMaterial06Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial06CantidadInstalado == string.Empty) && this.comboMaterial06.SelectedIndex > -1 && campo == 1)
+                if ((txtMaterial06Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial06CantidadInstalado == string.Empty) && this.comboMaterial06.SelectedIndex > -1 && campo == 6)
                 {
                     this.errorMessageMaterial06Cantidad.Visibility = Visibility.Visible;
                 }
@@ -364,7 +364,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial06Cantidad.Visibility = Visibility.Hidden;
                 }
 
-                if (this.comboMaterial07.SelectedIndex > -1 && this.datosProduccion.PdMaterial07IdMaterialInstalado == string.Empty && campo == 1)
+                if (this.comboMaterial07.SelectedIndex > -1 && this.datosProduccion.PdMaterial07IdMaterialInstalado == string.Empty && campo == 7)
                 {
                     this.errorMessageMaterial07.Visibility = Visibility.Visible;
                 }
@@ -373,7 +373,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial07.Visibility = Visibility.Hidden;
                 }
 
-                if ((txtMaterial07Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial07CantidadInstalado == string.Empty) && this.comboMaterial07.SelectedIndex > -1 && campo == 1)
+                if ((txtMaterial07Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial07CantidadInstalado == string.Empty) && this.comboMaterial07.SelectedIndex > -1 && campo == 7)
                 {
                     this.errorMessageMaterial07Cantidad.Visibility = Visibility.Visible;
                 }
@@ -382,7 +382,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial07Cantidad.Visibility = Visibility.Hidden;
                 }
 
-                if (this.comboMaterial08.SelectedIndex > -1 && this.datosProduccion.PdMaterial08IdMaterialInstalado == string.Empty && campo == 1)
+                if (this.comboMaterial08.SelectedIndex > -1 && this.datosProduccion.PdMaterial08IdMaterialInstalado == string.Empty && campo == 8)
                 {
                     this.errorMessageMaterial08.Visibility = Visibility.Visible;
                 }
@@ -391,7 +391,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial08.Visibility = Visibility.Hidden;
                 }
 
-                if ((txtMaterial08Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial08CantidadInstalado == string.Empty) && this.comboMaterial08.SelectedIndex > -1 && campo == 1)
+                if ((txtMaterial08Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial08CantidadInstalado == string.Empty) && this.comboMaterial08.SelectedIndex > -1 && campo == 8)
                 {
                     this.errorMessageMaterial08Cantidad.Visibility = Visibility.Visible;
                 }
@@ -400,7 +400,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial08Cantidad.Visibility = Visibility.Hidden;
                 }
 
-                if (this.comboMaterial09.SelectedIndex > -1 && this.datosProduccion.PdMaterial09IdMaterialInstalado == string.Empty && campo == 1)
+                if (this.comboMaterial09.SelectedIndex > -1 && this.datosProduccion.PdMaterial09IdMaterialInstalado == string.Empty && campo == 9)
                 {
                     this.errorMessageMaterial09.Visibility = Visibility.Visible;
                 }
@@ -409,7 +409,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial09.Visibility = Visibility.Hidden;
                 }
 
-                if ((txtMaterial09Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial09CantidadInstalado == string.Empty) && this.comboMaterial09.SelectedIndex > -1 && campo == 1)
+                if ((txtMaterial09Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial09CantidadInstalado == string.Empty) && this.comboMaterial09.SelectedIndex > -1 && campo == 9)
                 {
                     this.errorMessageMaterial09Cantidad.Visibility = Visibility.Visible;
                 }
@@ -418,7 +418,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial09Cantidad.Visibility = Visibility.Hidden;
                 }
 
-                if (this.comboMaterial10.SelectedIndex > -1 && this.datosProduccion.PdMaterial10IdMaterialInstalado == string.Empty && campo == 1)
+                if (this.comboMaterial10.SelectedIndex > -1 && this.datosProduccion.PdMaterial10IdMaterialInstalado == string.Empty && campo == 10)
                 {
                     this.errorMessageMaterial10.Visibility = Visibility.Visible;
                 }
@@ -427,7 +427,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial10.Visibility = Visibility.Hidden;
                 }
 
-                if ((txtMaterial10Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial10CantidadInstalado == string.Empty) && this.comboMaterial10.SelectedIndex > -1 && campo == 1)
+                if ((txtMaterial10Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial10CantidadInstalado == string.Empty) && this.comboMaterial10.SelectedIndex > -1 && campo == 10)
                 {
                     this.errorMessageMaterial10Cantidad.Visibility = Visibility.Visible;
                 }
@@ -436,7 +436,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial10Cantidad.Visibility = Visibility.Hidden;
                 }
 
-                if (this.comboMaterial11.SelectedIndex > -1 && this.datosProduccion.PdMaterial11IdMaterialInstalado == string.Empty && campo == 1)
+                if (this.comboMaterial11.SelectedIndex > -1 && this.datosProduccion.PdMaterial11IdMaterialInstalado == string.Empty && campo == 11)
                 {
                     this.errorMessageMaterial11.Visibility = Visibility.Visible;
                 }
@@ -445,7 +445,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial11.Visibility = Visibility.Hidden;
                 }
 
-                if ((txtMaterial11Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial11CantidadInstalado == string.Empty) && this.comboMaterial11.SelectedIndex > -1 && campo == 1)
+                if ((txtMaterial11Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial11CantidadInstalado == string.Empty) && this.comboMaterial11.SelectedIndex > -1 && campo == 11)
                 {
                     this.errorMessageMaterial11Cantidad.Visibility = Visibility.Visible;
                 }
@@ -454,7 +454,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial11Cantidad.Visibility = Visibility.Hidden;
                 }
 
-                if (this.comboMaterial12.SelectedIndex > -1 && this.datosProduccion.PdMaterial12IdMaterialInstalado == string.Empty && campo == 1)
+                if (this.comboMaterial12.SelectedIndex > -1 && this.datosProduccion.PdMaterial12IdMaterialInstalado == string.Empty && campo == 12)
                 {
                     this.errorMessageMaterial12.Visibility = Visibility.Visible;
                 }
@@ -463,7 +463,7 @@ namespace SyteZo.Views.Digitation
                     this.errorMessageMaterial12.Visibility = Visibility.Hidden;
                 }
 
-                if ((txtMaterial12Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial12CantidadInstalado == string.Empty) && this.comboMaterial12.SelectedIndex > -1 && campo == 1)
+                if ((txtMaterial12Cantidad.Text.Length == 0 || this.datosProduccion.PdMaterial12CantidadInstalado == string.Empty) && this.comboMaterial12.SelectedIndex > -1 && campo == 12)
                 {
                     this.errorMessageMaterial12Cantidad.Visibility = Visibility.Visible;
                 }
