@@ -257,7 +257,6 @@ namespace SyteZo.Views.Digitation
             {
                 // Ocultar Guardar evita un segundo RunWorkerAsync mientras el worker está ocupado.
                 panelInput.Visibility = Visibility.Collapsed;
-                panelLoadingInit.Visibility = Visibility.Collapsed;
                 panelLoadingSave.Visibility = Visibility.Visible;
                 btnGuardar.Visibility = Visibility.Collapsed;
 
