@@ -15,12 +15,17 @@ namespace SyteZo
                 var loginView = new LoginSessionView();
                 loginView.IsVisibleChanged += (s2, ev2) =>
                 {
-                    if (!loginView.IsVisible && loginView.IsLoaded)
+                    if (loginView.IsVisible || !loginView.IsLoaded) return;
+                    // Oculta sin usuario validado (Alt+F4): se sale del programa.
+                    if (!System.Threading.Thread.CurrentPrincipal.Identity.IsAuthenticated)
                     {
-                        var mainView = new MainView { DataContext = new MainViewModel() };
-                        MainWindow = mainView;
-                        mainView.Show();
+                        Shutdown();
+                        return;
                     }
+                    var mainView = new MainView { DataContext = new MainViewModel() };
+                    MainWindow = mainView;
+                    mainView.Closed += (s3, ev3) => Shutdown();
+                    mainView.Show();
                 };
                 loginView.Show();
             };

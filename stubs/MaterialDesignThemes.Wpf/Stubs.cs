@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://materialdesigninxaml.net/winfx/xaml/themes", "MaterialDesignThemes.Wpf")]
-[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
 
 namespace MaterialDesignThemes.Wpf
 {
