@@ -377,12 +377,10 @@ namespace SyteZo.ViewModel
         }
         private void LoadSubCategoriasComboBox()
         {
-            // "Mostrar Todo" también quita el filtro de subcategoría.
-            if (SelectedCategoria.CategoriaId < 1) { SubCategorias = new ObservableCollection<StoreMaterialModel> { new StoreMaterialModel { SubCategoriaId = 0, SubCategoria = "Mostrar Todo" } }; SelectedSubCategoria = SubCategorias.FirstOrDefault(); return; }
-
             Console.WriteLine("Cargando SubCategorías para la Categoría ID: " + SelectedCategoria.CategoriaId.ToString());
 
-            var items = myRepositoryMaterial.GetBySubCategorias(SelectedCategoria.CategoriaId);
+            // "Mostrar Todo" no consulta subcategorías: queda solo "Mostrar Todo", sin filtro de subcategoría.
+            var items = SelectedCategoria.CategoriaId < 1 ? null : myRepositoryMaterial.GetBySubCategorias(SelectedCategoria.CategoriaId);
 
             if (items != null)
             {
