@@ -33,7 +33,10 @@ namespace SyteZo.Views
             _ = VerificarActualizacion();
         }
 
-        private void Window_MouseDown(object sender, MouseButtonEventArgs e) => DragMove();
+        private void Window_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (e.LeftButton == MouseButtonState.Pressed) DragMove();
+        }
 
         private void btnMinimize_Click(object sender, RoutedEventArgs e) => WindowState = WindowState.Minimized;
 

@@ -511,10 +511,10 @@ namespace SyteZo.Views.Digitation
                     MessageBox.Show("No se ha indicado el material recuperado en el reemplazo de Fusible. Seleccione un valor válido", "Error");
                     return;
                 }
-                // For a fuse of type "1" with a recovered name, PdFusibleCantidadInstalado must be
+                // For a fuse of type "1" with a recovered name, PdFusibleCantidadRecupero must be
                 // filled as well.
                 if (datosProduccion.PdFusibleIdMaterialInstalado != string.Empty && datosProduccion.PdFusibleTipoInstalado == "1" && 
-                    datosProduccion.PdFusibleNombreRecupero != string.Empty && datosProduccion.PdFusibleCantidadInstalado == string.Empty)
+                    datosProduccion.PdFusibleNombreRecupero != string.Empty && datosProduccion.PdFusibleCantidadRecupero == string.Empty)
                 {
                     MessageBox.Show("No se ha indicado la cantidad del material recuperado en el reemplazo de Fusible. Seleccione un valor válido", "Error");
                     return;

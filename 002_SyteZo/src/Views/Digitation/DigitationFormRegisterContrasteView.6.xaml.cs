@@ -461,7 +461,7 @@ namespace SyteZo.Views.Digitation
                         var material = myRepository.GetIdMaterial(txtSerieInstalado.Text, IdProyecto, IdRegistroProduccion);
                         Console.WriteLine("txtSerieInstalado.Text " + txtSerieInstalado.Text);
                         Console.WriteLine("IdProyecto " + IdProyecto.ToString());
-                        datosProduccion.PdMaterialSerieIdInstalado = material.Id.ToString();
+                        datosProduccion.PdMaterialSerieIdInstalado = material?.Id.ToString() ?? string.Empty;
                         Console.WriteLine("idMaterial " + material);
                         // A second warehouse check, this time tied to the material found for the
                         // serial. The failure message names the selected phase, and changing the

@@ -795,6 +795,7 @@ namespace SyteZo.Views.Store
             this.txtErrorExistencia.Visibility = Visibility.Collapsed;
             this.btnGuardar.Visibility = Visibility.Collapsed;
             this.txtCantidad.Text = string.Empty;
+            this.txtCantidad.Visibility = Visibility.Visible;
             this.txtCodigo.Visibility = Visibility.Collapsed;
             this.panelInputSerie.Visibility = Visibility.Collapsed;
 
