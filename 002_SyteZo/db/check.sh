@@ -42,8 +42,9 @@ if ! mariadb-admin ping --silent >/dev/null 2>&1; then
 fi
 mariadb-admin ping --silent >/dev/null
 
-# Base nueva y usuario del programa
+# Base nueva y usuario del programa, con el modo SQL que el README pide al servidor
 mariadb <<SQL
+SET GLOBAL sql_mode = 'STRICT_TRANS_TABLES,ERROR_FOR_DIVISION_BY_ZERO,NO_ENGINE_SUBSTITUTION';
 DROP DATABASE IF EXISTS \`$DB\`;
 CREATE DATABASE \`$DB\` CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 CREATE OR REPLACE USER '$DB_USER'@'localhost' IDENTIFIED BY '$DB_PASS';

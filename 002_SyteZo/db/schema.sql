@@ -589,26 +589,62 @@ INSERT INTO S_DetallePermiso (SPER_Id, SMOD_Id, SDP_Registrar, SDP_Leer, SDP_Edi
 INSERT INTO U_Usuarios (U_Id, U_Nombre, U_NombreSegundo, U_ApellidoPaterno, U_ApellidoMaterno, U_Dni, U_Contrasenia, U_Estado, SPER_Id, U_Fecha)
     VALUES (1, 'Administrador', '', 'General', '', '12345678', 'admin123', 1, 1, NOW());
 
--- Entorno inicial del administrador: código de entorno 1 (cliente 1, año 2026).
+-- Entorno inicial del administrador: código de entorno 1 (cliente 2, año 2026).
 -- Las listas de años ofrecen solo AANO_Id > 1, por eso el año lleva el id 2.
+-- El cliente lleva el id 2: Export2 y los formularios de Digitación tienen formatos para 2, 3 y 4.
 INSERT INTO ADM_Anio (AANO_Id, AANO_Nombre) VALUES (2, '2026');
-INSERT INTO ADM_Cliente (ACLI_Id, ACLI_Nombre, ACLI_Ruc, ACLI_Sede, ACLI_Fecha) VALUES (1, 'SelviVia', '00000000000', NULL, NOW());
-INSERT INTO ADM_ClienteNormaAnio (ACNA_Id, AANO_Id, ACLI_Id, ANOR_Id, ACNA_Fecha) VALUES (1, 2, 1, 0, NOW());
+INSERT INTO ADM_Cliente (ACLI_Id, ACLI_Nombre, ACLI_Ruc, ACLI_Sede, ACLI_Fecha) VALUES (2, 'SelviVia', '00000000000', NULL, NOW());
+INSERT INTO ADM_ClienteNormaAnio (ACNA_Id, AANO_Id, ACLI_Id, ANOR_Id, ACNA_Fecha) VALUES (1, 2, 2, 0, NOW());
 INSERT INTO ADM_EntornoPermiso (AEP_Id, U_Id, ACNA_Id, AEP_Fecha) VALUES (1, 1, 1, NOW());
 
--- Proyectos de almacén 1-4 (MainViewModel, MainRepository.GetByProyecto) y los del cliente 1.
+-- Proyectos de almacén 1-4 (MainViewModel, MainRepository.GetByProyecto) y los del cliente 2.
 INSERT INTO AL_ProyectoDetalle (ALPD_Id, ALPD_Nombre) VALUES
     (1, 'Reemplazo'),
     (2, 'Concentrado'),
     (3, 'Chosica'),
     (4, 'Cañete');
-INSERT INTO AL_Proyecto (ALP_Id, ACLI_Id, ALPD_Id) VALUES (1, 1, 1), (2, 1, 2), (3, 1, 3), (4, 1, 4);
+INSERT INTO AL_Proyecto (ALP_Id, ACLI_Id, ALPD_Id) VALUES (1, 2, 1), (2, 2, 2), (3, 2, 3), (4, 2, 4);
 
 -- Catálogos que el código usa por id fijo.
 -- Tipo de equipo 1 (medidor): Digitación abre las marcas con 1 y consulta AEQT_Id=1.
 INSERT INTO A_EquipoTipo (AEQT_Id, AEQT_Tipo, AEQT_Fecha) VALUES (1, 'Medidor', NOW());
--- Cargo 1 (inspector): Digitación filtra el personal con RRHHC_Id = 1.
-INSERT INTO RRHH_Cargo (RRHHC_Id, RRHHC_Cargo, RRHHC_Color, RRHHC_Fecha) VALUES (1, 'Inspector', '#2E86C1', NOW());
+-- Cargo 1 (inspector): Digitación filtra el personal con RRHHC_Id = 1; cargo 2: filtro Asistente de Personal.
+INSERT INTO RRHH_Cargo (RRHHC_Id, RRHHC_Cargo, RRHHC_Color, RRHHC_Fecha) VALUES
+    (1, 'Inspector', '#2E86C1', NOW()),
+    (2, 'Asistente', '#28B463', NOW());
+-- Tipos de documento del formulario de Personal.
+INSERT INTO S_TipoDocumentoIdentidad (STD_Id, STD_Nombre, STD_Fecha) VALUES
+    (1, 'DNI', NOW()),
+    (2, 'Carné de extranjería', NOW()),
+    (3, 'Pasaporte', NOW());
+-- Categorías y subcategorías de almacén: las series de medidor van en la subcategoría 1 y
+-- el formulario de contraste lista cada material LDS por su subcategoría fija.
+INSERT INTO AL_Categoria (ALC_Id, ALC_Nombre) VALUES (1, 'Medidores'), (2, 'Materiales');
+INSERT INTO AL_SubCategoria (ALS_Id, ALC_Id, ALS_Nombre) VALUES
+    (1, 1, 'Medidor'),
+    (3, 2, 'Loza'),
+    (4, 2, 'ITM'),
+    (5, 2, 'Fusible'),
+    (6, 2, 'Mica'),
+    (7, 2, 'Conductor'),
+    (9, 2, 'Tapa'),
+    (10, 2, 'Tablero'),
+    (11, 2, 'Cerradura'),
+    (12, 2, 'Tornillo'),
+    (14, 2, 'Riel'),
+    (17, 2, 'Antirrobo');
+-- Características de los modelos de medidor; las fases con los ids que usa el contraste.
+INSERT INTO C_Tipo (CT_Id, CT_Tipo, CT_Fecha) VALUES (1, 'Electrónico', NOW()), (2, 'Electromecánico', NOW());
+INSERT INTO C_ClasePrecision (CCP_Id, CCP_ClasePrecision, CCP_Fecha) VALUES (1, '1', NOW()), (2, '2', NOW());
+INSERT INTO C_Fase (CFS_Id, CFS_Fase, CFS_Fecha) VALUES (1, 'Monofásico', NOW()), (2, 'Trifásico', NOW());
+INSERT INTO C_Hilos (CH_Id, CH_Hilos, CH_Fecha) VALUES (1, '2', NOW()), (2, '3', NOW()), (3, '4', NOW());
+INSERT INTO S_UnidadMedida (SUM_Id, SUM_UnidadMedida, SUM_Fecha) VALUES (1, 'rev/kWh', NOW()), (2, 'imp/kWh', NOW());
+-- Códigos de impedimento de las producciones no efectivas.
+INSERT INTO D_TipoImpedimento (DTI_Id, DTI_Codigo) VALUES (1, 'CLIENTE AUSENTE'), (2, 'PREDIO CERRADO'), (3, 'OPOSICIÓN');
+INSERT INTO D_SubTipoImpedimento (DSTI_Id, DTI_Id, DSTI_Codigo) VALUES
+    (1, 1, 'SIN RESPUESTA'),
+    (2, 2, 'PREDIO DESHABITADO'),
+    (3, 3, 'NO PERMITE EL INGRESO');
 -- Tipos de exportación 1-3 y su formato: AddConfigurationExportacion y GetByConfiguracionExport("1".."3").
 INSERT INTO ADM_TiposExportacion (ATE_Id, ATE_Nombre, ATE_Formato) VALUES
     (1, 'Semanal', 1),
