@@ -1,6 +1,8 @@
 using SyteZo.Models;
 using System;
+using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 
 namespace SyteZo.Views.Digitation
@@ -227,23 +229,144 @@ namespace SyteZo.Views.Digitation
                     txtUsuarioPresenteParentesco.Text = resultRepositoryProduccion.PdUsuarioPresenteParentesco.Trim();
                     txtUsuarioPresenteParentesco_LostFocus(null, null);
 
-                    // Materiales guardados: SincronizarMateriales* borra de la base lo que falte en
-                    // estas listas, así que parten con lo ya registrado.
+                    // Materiales guardados: cada fila vuelve al campo cuyo manejador la agregó, y ese
+                    // manejador la pone en MaterialesInstalados/MaterialesRecuperados, que
+                    // SincronizarMateriales* comparan con la base al guardar. Una fila que ningún
+                    // campo toma entra tal como se registró, para que no se borre sin verse.
+                    int numeroMaterial = 0;
                     foreach (DigitationContrasteModel material in myRepository.GetByProduccionMateriales(IdRegistroProduccion))
                     {
                         material.IdProduccion = IdRegistroProduccion;
-                        MaterialesInstalados.Add(material);
+                        cargarMaterialInstalado(material, ref numeroMaterial);
+                        if (!MaterialesInstalados.Any(m => m.MaterialId == material.MaterialId))
+                        {
+                            MaterialesInstalados.Add(material);
+                        }
                     }
                     foreach (DigitationContrasteModel material in myRepository.GetByProduccionMaterialesRecupero(IdRegistroProduccion))
                     {
                         material.IdProduccion = IdRegistroProduccion;
-                        MaterialesRecuperados.Add(material);
+                        cargarMaterialRecuperado(material);
+                        if (!MaterialesRecuperados.Any(m => m.SubcategoriaId == material.SubcategoriaId))
+                        {
+                            MaterialesRecuperados.Add(material);
+                        }
                     }
                 }
             }
             // Tras la carga, los cambios del digitador vuelven a limpiar campos y mostrar errores.
             loadInit = false;
             cambiarTamanioVentana("read");
+        }
+
+        /// <summary>
+        /// Pone una fila guardada de materiales instalados en su campo y corre el manejador de ese
+        /// campo, como si el digitador la eligiera. Con el formulario completo va al siguiente de
+        /// comboMaterial01…12 con su cantidad; con el cliente 2, al campo LDS de su subcategoría
+        /// (las de listarMateriales) y a su tipo. Un material que no está en la lista del campo no
+        /// se elige.
+        /// </summary>
+        private void cargarMaterialInstalado(DigitationContrasteModel material, ref int numeroMaterial)
+        {
+            if (campoRequeridoPorCliente)
+            {
+                ComboBox[] combos = { comboMaterial01, comboMaterial02, comboMaterial03, comboMaterial04, comboMaterial05, comboMaterial06, comboMaterial07, comboMaterial08, comboMaterial09, comboMaterial10, comboMaterial11, comboMaterial12 };
+                TextBox[] cantidades = { txtMaterial01Cantidad, txtMaterial02Cantidad, txtMaterial03Cantidad, txtMaterial04Cantidad, txtMaterial05Cantidad, txtMaterial06Cantidad, txtMaterial07Cantidad, txtMaterial08Cantidad, txtMaterial09Cantidad, txtMaterial10Cantidad, txtMaterial11Cantidad, txtMaterial12Cantidad };
+                RoutedEventHandler[] combosLostFocus = { comboMaterial01_LostFocus, comboMaterial02_LostFocus, comboMaterial03_LostFocus, comboMaterial04_LostFocus, comboMaterial05_LostFocus, comboMaterial06_LostFocus, comboMaterial07_LostFocus, comboMaterial08_LostFocus, comboMaterial09_LostFocus, comboMaterial10_LostFocus, comboMaterial11_LostFocus, comboMaterial12_LostFocus };
+                RoutedEventHandler[] cantidadesLostFocus = { txtMaterial01Cantidad_LostFocus, txtMaterial02Cantidad_LostFocus, txtMaterial03Cantidad_LostFocus, txtMaterial04Cantidad_LostFocus, txtMaterial05Cantidad_LostFocus, txtMaterial06Cantidad_LostFocus, txtMaterial07Cantidad_LostFocus, txtMaterial08Cantidad_LostFocus, txtMaterial09Cantidad_LostFocus, txtMaterial10Cantidad_LostFocus, txtMaterial11Cantidad_LostFocus, txtMaterial12Cantidad_LostFocus };
+                if (numeroMaterial >= combos.Length) return;
+                combos[numeroMaterial].SelectedValue = material.MaterialId;
+                if (combos[numeroMaterial].SelectedIndex < 0) return;
+                combosLostFocus[numeroMaterial](null, null);
+                cantidades[numeroMaterial].Text = material.MaterialCantidad.ToString();
+                cantidadesLostFocus[numeroMaterial](null, null);
+                numeroMaterial++;
+                return;
+            }
+            switch (material.SubcategoriaId)
+            {
+                case 12:
+                    comboMaterialTornillo_SelectionChanged(null, null);
+                    break;
+                case 17:
+                    comboMaterialAntirrobo_SelectionChanged(null, null);
+                    break;
+                case 6:
+                    comboMaterialMica.SelectedValue = material.MaterialId;
+                    comboMaterialMica_LostFocus(null, null);
+                    break;
+                case 14:
+                    comboMaterialRiel.SelectedValue = material.MaterialId;
+                    comboMaterialRiel_LostFocus(null, null);
+                    break;
+                case 3:
+                    comboMaterialLoza.SelectedValue = material.MaterialId;
+                    comboMaterialLoza_LostFocus(null, null);
+                    comboMaterialLozaTipo.SelectedIndex = int.Parse(material.MaterialTipo);
+                    comboMaterialLozaTipo_LostFocus(null, null);
+                    break;
+                case 5:
+                    comboMaterialFusible.SelectedValue = material.MaterialId;
+                    comboMaterialFusible_LostFocus(null, null);
+                    comboMaterialFusibleTipo.SelectedIndex = int.Parse(material.MaterialTipo);
+                    comboMaterialFusibleTipo_LostFocus(null, null);
+                    break;
+                case 11:
+                    comboMaterialCerradura.SelectedValue = material.MaterialId;
+                    comboMaterialCerradura_LostFocus(null, null);
+                    break;
+                case 10:
+                    comboMaterialTablero.SelectedValue = material.MaterialId;
+                    comboMaterialTablero_LostFocus(null, null);
+                    break;
+                case 7:
+                    comboMaterialConductor.SelectedValue = material.MaterialId;
+                    comboMaterialConductor_LostFocus(null, null);
+                    break;
+                case 4:
+                    comboMaterialITM.SelectedValue = material.MaterialId;
+                    comboMaterialITM_LostFocus(null, null);
+                    comboMaterialITMTipo.SelectedIndex = int.Parse(material.MaterialTipo);
+                    comboMaterialITMTipo_LostFocus(null, null);
+                    break;
+                case 9:
+                    comboMaterialTapa.SelectedValue = material.MaterialId;
+                    comboMaterialTapa_LostFocus(null, null);
+                    comboMaterialTapaTipo.SelectedIndex = int.Parse(material.MaterialTipo);
+                    comboMaterialTapaTipo_LostFocus(null, null);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Pone una fila guardada de materiales recuperados (solo el cliente 2 los usa) en el
+        /// recupero de su subcategoría: el índice elige la opción que llenó el tipo "Reemplazo"
+        /// del material instalado, así que va después de cargarMaterialInstalado.
+        /// </summary>
+        private void cargarMaterialRecuperado(DigitationContrasteModel material)
+        {
+            if (campoRequeridoPorCliente) return;
+            switch (material.SubcategoriaId)
+            {
+                case 3:
+                    comboMaterialLozaRecupero.SelectedIndex = int.Parse(material.MaterialIndex);
+                    comboMaterialLozaRecupero_LostFocus(null, null);
+                    break;
+                case 5:
+                    comboMaterialFusibleRecupero.SelectedIndex = int.Parse(material.MaterialIndex);
+                    comboMaterialFusibleRecupero_LostFocus(null, null);
+                    txtMaterialFusibleCantidadRecupero.Text = material.MaterialCantidad.ToString();
+                    txtMaterialFusibleCantidadRecupero_LostFocus(null, null);
+                    break;
+                case 4:
+                    comboMaterialITMRecupero.SelectedIndex = int.Parse(material.MaterialIndex);
+                    comboMaterialITMRecupero_LostFocus(null, null);
+                    break;
+                case 9:
+                    comboMaterialTapaRecupero.SelectedIndex = int.Parse(material.MaterialIndex);
+                    comboMaterialTapaRecupero_LostFocus(null, null);
+                    break;
+            }
         }
 
         /// <summary>
