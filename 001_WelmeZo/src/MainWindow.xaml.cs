@@ -129,7 +129,7 @@ namespace WelmeZo
                         extractRoot += Path.DirectorySeparatorChar;
 
                     // Each entry has its own try block. A failing entry is logged and reported,
-                    // and the loop goes on with the rest.
+                    // and extraction stops.
                     foreach (var entry in archive.Entries)
                     {
                         try
@@ -173,6 +173,7 @@ namespace WelmeZo
                             string errorMessage = $"Error al procesar {entry.FullName}: {ex.Message}\n";
                             File.AppendAllText(logFile, errorMessage);
                             MessageBox.Show(errorMessage, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                            throw;
                         }
                     }
 
@@ -184,6 +185,7 @@ namespace WelmeZo
                 string errorMessage = $"Error general: {ex.Message}\n";
                 File.AppendAllText(Path.Combine(extractPath, "log.txt"), errorMessage);
                 MessageBox.Show(errorMessage, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                throw;
             }
         }
 
@@ -257,12 +259,14 @@ namespace WelmeZo
                         string errorMessage = $"Sin permisos para copiar: {filePath}\n";
                         File.AppendAllText(logFile, errorMessage);
                         MessageBox.Show(errorMessage, "Error de permisos", MessageBoxButton.OK, MessageBoxImage.Warning);
+                        throw;
                     }
                     catch (Exception ex)
                     {
                         string errorMessage = $"Error al copiar {filePath}: {ex.Message}\n";
                         File.AppendAllText(logFile, errorMessage);
                         MessageBox.Show(errorMessage, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        throw;
                     }
                 }
 
@@ -273,6 +277,7 @@ namespace WelmeZo
                 string errorMessage = $"Error general: {ex.Message}\n";
                 File.AppendAllText(Path.Combine(destinationPath, "copy_log.txt"), errorMessage);
                 MessageBox.Show(errorMessage, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                throw;
             }
         }
 
