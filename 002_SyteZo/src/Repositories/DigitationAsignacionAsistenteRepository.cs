@@ -39,8 +39,8 @@ namespace SyteZo.Repositories
                                 INNER JOIN O_AsignacionAsistente aa ON ac.OAC_Id = aa.OAC_Id  
                                 INNER JOIN RRHH_Personal aap ON aap.RRHH_Id = aa.RRHH_Id 
                                 WHERE ac.ACLI_Id = @cliente  
-                                  AND aa.OAA_FechaAsignada >= STR_TO_DATE(@anio, '%Y-01-01')
-                                  AND aa.OAA_FechaAsignada < STR_TO_DATE(@anio + 1, '%Y-01-01')";
+                                  AND aa.OAA_FechaAsignada >= STR_TO_DATE(CONCAT(@anio, '-01-01'), '%Y-%m-%d')
+                                  AND aa.OAA_FechaAsignada < STR_TO_DATE(CONCAT(@anio + 1, '-01-01'), '%Y-%m-%d')";
 
                 // Lista para condiciones adicionales
                 List<string> condiciones = new List<string>();
