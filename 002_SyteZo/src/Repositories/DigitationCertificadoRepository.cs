@@ -436,7 +436,7 @@ namespace SyteZo.Repositories
             {
                 connection.Open();
                 command.Connection = connection;
-                command.CommandText = @"DELETE FROM D_NumeroCertificado c WHERE NOT EXISTS (SELECT 1 FROM D_Produccion p WHERE p.DNC_Id = c.DNC_Id) AND c.DNC_Numero";
+                command.CommandText = @"DELETE FROM D_NumeroCertificado c WHERE NOT EXISTS (SELECT 1 FROM D_Produccion p WHERE p.DNC_Id = c.DNC_Id) AND c.DNC_Numero NOT LIKE '%-%'";
                 command.ExecuteNonQuery();
             }
         }
