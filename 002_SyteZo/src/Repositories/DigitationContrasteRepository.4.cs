@@ -34,9 +34,17 @@ namespace SyteZo.Repositories
                                             COALESCE(SUM(mu.DMU_Cantidad), 0) AS CantidadUtilizada,
                                             (COALESCE(SUM(s.ALSA_Cantidad), 0) - COALESCE(SUM(mu.DMU_Cantidad), 0)) AS CantidadDisponible
                                         FROM AL_Material m
-                                        LEFT JOIN AL_AlmacenCliente a            ON a.ALM_Id = m.ALM_Id
-                                        LEFT JOIN AL_Salida s                    ON s.ALA_Id = a.ALA_Id
-                                        LEFT JOIN D_MaterialUtilizado mu         ON mu.ALM_Id = m.ALM_Id
+                                        LEFT JOIN (
+                                            SELECT a.ALM_Id, SUM(sa.ALSA_Cantidad) AS ALSA_Cantidad
+                                            FROM AL_AlmacenCliente a
+                                            INNER JOIN AL_Salida sa ON sa.ALA_Id = a.ALA_Id
+                                            GROUP BY a.ALM_Id
+                                        ) s                                      ON s.ALM_Id = m.ALM_Id
+                                        LEFT JOIN (
+                                            SELECT ALM_Id, SUM(DMU_Cantidad) AS DMU_Cantidad
+                                            FROM D_MaterialUtilizado
+                                            GROUP BY ALM_Id
+                                        ) mu                                     ON mu.ALM_Id = m.ALM_Id
                                         WHERE EXISTS (
                                             SELECT 1
                                             FROM O_AsignacionCuadrilla ac
@@ -60,8 +68,8 @@ namespace SyteZo.Repositories
 							var model = new DigitationContrasteModel
 							{
 								MaterialId = reader.GetInt32("Id"),
-								Material = $"({reader.GetInt32("CantidadDisponible")}) {reader.GetString("Nombre")}",
-                                MaterialCantidad = reader.GetInt32("CantidadDisponible")
+								Material = $"({reader.GetDouble("CantidadDisponible")}) {reader.GetString("Nombre")}",
+                                MaterialCantidad = reader.GetDouble("CantidadDisponible")
                             };
 							list.Add(model);
 						}
@@ -191,7 +199,7 @@ namespace SyteZo.Repositories
 							{
 								MaterialId = reader.GetInt32("Id"),
 								Material = reader.GetString("Nombre"),
-                                MaterialCantidad = reader.GetInt32("CantidadAsignada")
+                                MaterialCantidad = reader.GetDouble("CantidadAsignada")
                             };
 							list.Add(model);
 						}
@@ -271,7 +279,7 @@ namespace SyteZo.Repositories
                             {
                                 MaterialId = reader.GetInt32("Id"),
                                 Material = reader.GetString("Nombre"),
-                                MaterialCantidad = reader.GetInt32("CantidadUtilizada")
+                                MaterialCantidad = reader.GetDouble("CantidadUtilizada")
                             };
                             list.Add(model);
                         }
