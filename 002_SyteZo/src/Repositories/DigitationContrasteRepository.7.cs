@@ -365,11 +365,8 @@ namespace SyteZo.Repositories
                         List<string> whereConditions = new List<string>();
 
                         // The client id is used only in the NOT EXISTS subquery below. It adds no
-                        // condition to the outer WHERE.
-                        if (parametros.ClienteId > 0)
-                        {
-                            command.Parameters.AddWithValue("@cliente", parametros.ClienteId);
-                        }
+                        // condition to the outer WHERE, and the subquery always needs it.
+                        command.Parameters.AddWithValue("@cliente", parametros.ClienteId);
 
 
 
