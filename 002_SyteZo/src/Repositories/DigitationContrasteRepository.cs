@@ -194,9 +194,10 @@ namespace SyteZo.Repositories
                             //Calcular el tiempo de ejecucion
                             string tiempoEjecucion = string.Empty;
                             // An empty value (a NULL from the database) or a MySQL zero date in
-                            // either text form means typing never started. In that case the
-                            // duration stays empty and the placeholders below are used.
-                            if (dr["HoraInicioDigitacion"].ToString() != string.Empty && dr["HoraInicioDigitacion"].ToString() != "00/00/0000 00:00:00" && dr["HoraInicioDigitacion"].ToString() != "0000-00-00 00:00:00")
+                            // either text form means typing never started, and an empty end means
+                            // it never finished. In either case the duration stays empty and the
+                            // placeholders below are used.
+                            if (dr["HoraInicioDigitacion"].ToString() != string.Empty && dr["HoraInicioDigitacion"].ToString() != "00/00/0000 00:00:00" && dr["HoraInicioDigitacion"].ToString() != "0000-00-00 00:00:00" && dr["HoraFinDigitacion"].ToString() != string.Empty)
                             {
                                 // DateTime.Parse uses the current culture, so that culture must
                                 // read the day-first dd/MM/yyyy text that date_format produced. A
@@ -217,7 +218,7 @@ namespace SyteZo.Repositories
                                 tiempoEjecucion = timeFormatDias + timeFormat;
                             }
 
-                            // Only an unrecorded start leaves tiempoEjecucion empty. An identical
+                            // Only an unrecorded start or end leaves tiempoEjecucion empty. An identical
                             // start and end still yields "0:0:0" and shows the real times. The
                             // (int) casts need SuministroId and UserId to be non-NULL signed INT
                             // values, or unboxing throws InvalidCastException.
