@@ -247,11 +247,14 @@ namespace SyteZo.Repositories
 
                                 // A NULL timestamp reads as an empty string. A MySQL zero date can
                                 // arrive either formatted by date_format or in its raw form, so
-                                // both spellings are excluded. Only the start is checked here; the
-                                // end is parsed as it comes.
+                                // both spellings are excluded. Both the start and the end are
+                                // checked here.
                                 if (reader["HoraInicioDigitacion"].ToString() != string.Empty &&
                                     reader["HoraInicioDigitacion"].ToString() != "00/00/0000 00:00:00" &&
-                                    reader["HoraInicioDigitacion"].ToString() != "0000-00-00 00:00:00")
+                                    reader["HoraInicioDigitacion"].ToString() != "0000-00-00 00:00:00" &&
+                                    reader["HoraFinDigitacion"].ToString() != string.Empty &&
+                                    reader["HoraFinDigitacion"].ToString() != "00/00/0000 00:00:00" &&
+                                    reader["HoraFinDigitacion"].ToString() != "0000-00-00 00:00:00")
                                 {
                                     // DateTime.Parse uses the current culture, so it must read the
                                     // dd/MM/yyyy text day first. A failure throws into the outer
