@@ -567,29 +567,13 @@ namespace SyteZo.Repositories
             {
                 using (MySqlCommand query = new MySqlCommand())
                 {
-                    string where_opt = "";
-
-                    if (datos.HilosId > 0)
-                    {
-                        where_opt += ", CH_Id=@hilos";
-                    }
-                    if (datos.Constante != string.Empty)
-                    {
-                        where_opt += ", CMOD_Constante=@constante";
-                    }
-                    if (datos.UnidadMedidaId > 0)
-                    {
-                        where_opt += ", SUM_Id=@unidadMedida";
-                    }
-
                     connection.Open();
                     query.Connection = connection;
-                    // Optional columns join the SET list only when they hold a value. Clearing
-                    // hilos, constant or unit in the form therefore leaves the stored value as it
-                    // was, and the null parameters added below go unused. Because the match also
-                    // includes CMO_Id, a ModeloId that differs from the stored one updates nothing
-                    // and raises no error.
-                    query.CommandText = "update C_ModeloDetalle set CT_Id=@tipo, CCP_Id=@clase, CFS_Id=@fase, CMOD_CorrienteMin=@corrienteMin, CMOD_CorrienteMax=@corrienteMax" + where_opt + ", CMOD_FechaActualizacion=now() where CMOD_Id=@id and CMO_Id=@modelo";
+                    // Optional columns are always in the SET list, so clearing hilos, constant or
+                    // unit in the form stores NULL through the null parameters added below.
+                    // Because the match also includes CMO_Id, a ModeloId that differs from the
+                    // stored one updates nothing and raises no error.
+                    query.CommandText = "update C_ModeloDetalle set CT_Id=@tipo, CCP_Id=@clase, CFS_Id=@fase, CMOD_CorrienteMin=@corrienteMin, CMOD_CorrienteMax=@corrienteMax, CH_Id=@hilos, CMOD_Constante=@constante, SUM_Id=@unidadMedida, CMOD_FechaActualizacion=now() where CMOD_Id=@id and CMO_Id=@modelo";
                     query.Parameters.AddWithValue("@tipo", datos.TipoId);
                     query.Parameters.AddWithValue("@clase", datos.ClaseId);
                     query.Parameters.AddWithValue("@fase", datos.FaseId);
