@@ -184,7 +184,7 @@ namespace SyteZo.Repositories
                     connection.Open();
                     command.Connection = connection;
 
-                    command.CommandText = "select md.CMOD_Id as Id from C_ModeloDetalle md where md.CMO_Id=@modelo and md.CT_Id=@tipo and md.CCP_Id=@clase and md.CFS_Id=@fase and md.CMOD_CorrienteMin=@corrienteMin and md.CMOD_CorrienteMax=@corrienteMax and md.CMOD_Constante=@constante and md.SUM_Id=@unidadMedida";
+                    command.CommandText = "select md.CMOD_Id as Id from C_ModeloDetalle md where md.CMO_Id=@modelo and md.CT_Id<=>@tipo and md.CCP_Id<=>@clase and md.CFS_Id<=>@fase and md.CMOD_CorrienteMin<=>@corrienteMin and md.CMOD_CorrienteMax<=>@corrienteMax and md.CMOD_Constante<=>@constante and md.SUM_Id<=>@unidadMedida";
                     command.Parameters.Add("@modelo", MySqlDbType.VarChar).Value = datosRecibidos.Id;
                     command.Parameters.Add("@tipo", MySqlDbType.VarChar).Value = null;
                     command.Parameters.Add("@clase", MySqlDbType.VarChar).Value = null;
