@@ -326,9 +326,9 @@ namespace SyteZo.Repositories
                     // Si hay un ID (edición), añadirlo como condición y parámetro
                     if (datos.Id > 0)
                     {
-                        // When Id is set, the match is narrowed to that import row, so only that
-                        // row's own name counts and other imports with the same name are ignored.
-                        conditions.Add("msi.ALMI_Id = @id");
+                        // When Id is set, that import row is excluded from the match, so only
+                        // other imports with the same name count.
+                        conditions.Add("msi.ALMI_Id <> @id");
                         command.Parameters.AddWithValue("@id", datos.Id);
                     }
 
