@@ -230,6 +230,7 @@ namespace SyteZo.Repositories
                     catch (Exception ex)
                     {
                         Console.WriteLine("Error al obtener materiales asignados: " + ex.Message);
+                        throw;
                     }
                 }
             }
@@ -313,6 +314,7 @@ namespace SyteZo.Repositories
                     catch (Exception ex)
                     {
                         Console.WriteLine("Error al obtener materiales utilizados: " + ex.Message);
+                        throw;
                     }
                 }
             }
@@ -396,6 +398,7 @@ namespace SyteZo.Repositories
                     catch (Exception ex)
                     {
                         Console.WriteLine("Error al obtener materiales utilizados: " + ex.Message);
+                        throw;
                     }
                 }
             }
@@ -496,6 +499,7 @@ namespace SyteZo.Repositories
                     catch (Exception ex)
                     {
                         Console.WriteLine("Error al obtener materiales utilizados: " + ex.Message);
+                        throw;
                     }
                 }
             }
