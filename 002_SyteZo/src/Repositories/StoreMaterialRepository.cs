@@ -686,13 +686,13 @@ namespace SyteZo.Repositories
                         {
                             while (reader.Read())
                             {
-                                // The SQL SUM is read back as an int, so the assigned total takes
-                                // part in the later subtraction as a whole number.
+                                // The SQL SUM is read back as a double, so the assigned total keeps
+                                // its fractional part in the later subtraction.
                                 var material = new StoreMaterialModel
                                 {
                                     MaterialId = reader.GetInt32("Id"),
                                     Material = reader.GetString("Nombre"),
-                                    MaterialCantidad = reader.GetInt32("CantidadAsignada"),
+                                    MaterialCantidad = reader.GetDouble("CantidadAsignada"),
                                 };
                                 materiales.Add(material);
                             }
@@ -755,7 +755,7 @@ namespace SyteZo.Repositories
                                 {
                                     MaterialId = reader.GetInt32("Id"),
                                     Material = reader.GetString("Nombre"),
-                                    MaterialCantidad = reader.GetInt32("CantidadUtilizada"),
+                                    MaterialCantidad = reader.GetDouble("CantidadUtilizada"),
                                 };
                                 materiales.Add(material);
                             }
