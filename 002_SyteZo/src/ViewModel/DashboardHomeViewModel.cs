@@ -343,6 +343,8 @@ namespace SyteZo.ViewModel
                 validRangoFecha(FechaDesde, FechaHasta);
                 if (Acna > 0)
                 {
+                    // A click while a previous run is still busy is ignored.
+                    if (worker.IsBusy) return;
                     DatosProgramados.Acna = Acna;
                     // validRangoFecha has just set both bounds, so these strings carry dates in
                     // the current culture's default format. This is the form the repository
@@ -366,8 +368,6 @@ namespace SyteZo.ViewModel
                     worker.DoWork += worker_DoWork;
                     worker.RunWorkerCompleted -= worker_RunWorkerCompleted;
                     worker.RunWorkerCompleted += worker_RunWorkerCompleted;
-                    // RunWorkerAsync throws InvalidOperationException if a previous run is still
-                    // busy.
                     worker.RunWorkerAsync();
                 }
                 else
@@ -470,11 +470,9 @@ namespace SyteZo.ViewModel
                 if (_fechaDesde != null)
                 {
                     dFechaDesde = _fechaDesde.Value;
-                    // The "dd/MM/yyyy" text is read back by DateTime.Parse with the current
-                    // culture. This drops the time of day, and it keeps the same date only where
-                    // that culture reads the day before the month. The setter also pushes the
+                    // Taking the date part drops the time of day. The setter also pushes the
                     // corrected value back to the view.
-                    FechaDesde = DateTime.Parse(dFechaDesde.ToString("dd/MM/yyyy"));
+                    FechaDesde = dFechaDesde.Date;
                 }
                 else
                 {
@@ -486,14 +484,14 @@ namespace SyteZo.ViewModel
                 {
                     _fechaHasta = validateFecha(_fechaHasta.Value);
                     dFechaHasta = _fechaHasta.Value;
-                    FechaHasta = DateTime.Parse(dFechaHasta.ToString("dd/MM/yyyy"));
+                    FechaHasta = dFechaHasta.Date;
                 }
                 else
                 {
                     if (_fechaHasta == null)
                     {
                         dFechaHasta = dFechaDesde;
-                        FechaHasta = DateTime.Parse(dFechaDesde.ToString("dd/MM/yyyy"));
+                        FechaHasta = dFechaDesde.Date;
                     }
                 }
             }
@@ -774,13 +772,13 @@ namespace SyteZo.ViewModel
         }
 
         /// <summary>
-        /// An empty list leaves the previous labels, series and average untouched. The average is
+        /// A null or empty list leaves the previous labels, series and average untouched. The average is
         /// an unweighted mean of the daily values: 2, 3 and 4 give "Rend. Prom.: 3.00". Labels use
         /// the current culture's month abbreviation.
         /// </summary>
         private void CreateChartRendimiento(List<DashboardHomeModel> datosRendimiento)
         {
-            if (datosRendimiento.Any())
+            if (datosRendimiento != null && datosRendimiento.Any())
             {
                 double promedio = datosRendimiento.Average(d => d.RendimientoPromedio);
 
