@@ -134,7 +134,7 @@ namespace SyteZo.Views.Digitation
                 comboFormatoConsolidado.Items.Add("R7");
                 comboFormatoConsolidado.Items.Add("R4");
             }
-            else if (IdCliente == 3 || IdCliente == 4)
+            else if (IdCliente == 3 || IdCliente == 4 || IdCliente == 6)
             {
                 comboFormatoConsolidado.Items.Add("Consolidado");
             }
@@ -1390,7 +1390,7 @@ namespace SyteZo.Views.Digitation
             _fechaDesde = validateFecha(_fechaDesde);
             if (_fechaDesde != string.Empty)
             {
-                minDate = DateTime.Parse(_fechaDesde);
+                minDate = DateTime.ParseExact(_fechaDesde, "dd/MM/yyyy", CultureInfo.InvariantCulture);
                 this.txtDesde.Text = minDate.ToString("dd/MM/yyyy");
                 // The filter keeps the default DateTime.ToString() form of the current culture,
                 // not the dd/MM/yyyy text shown in the box.
@@ -1413,7 +1413,7 @@ namespace SyteZo.Views.Digitation
             _fechaHasta = validateFecha(_fechaHasta);
             if (_fechaHasta != string.Empty)
             {
-                maxDate = DateTime.Parse(_fechaHasta);
+                maxDate = DateTime.ParseExact(_fechaHasta, "dd/MM/yyyy", CultureInfo.InvariantCulture);
                 this.txtHasta.Text = maxDate.ToString("dd/MM/yyyy");
                 datosRegistro.ExportFechaHasta = maxDate.ToString();
             }
