@@ -212,8 +212,8 @@ namespace SyteZo.Views.Digitation
 
                 catch (Exception err)
                 {
-                    // The exception text matches no case in the completion switch, so the message
-                    // panel appears with no state text, message or image.
+                    // The exception text matches no case in the completion switch, so the default
+                    // case shows it as an error.
                     StateText = err.Message;
                 }
         }
@@ -247,6 +247,12 @@ namespace SyteZo.Views.Digitation
                     break;
                 case "NO_VALIDO":
                     MessageBox.Show("No se pudo validar el certificado.");
+                    break;
+                default:
+                    State.Text = "Alto!";
+                    imageMessageAlto.Visibility = Visibility.Visible;
+                    imageMessageListo.Visibility = Visibility.Collapsed;
+                    Message.Text = "Ocurrió un error; los datos pueden haberse eliminado parcialmente: " + StateText;
                     break;
             }
         }
