@@ -36,6 +36,8 @@ namespace SyteZo.Views.Digitation
 
         private IDigitationFiltrarRepository myRepository { get; set; }
 
+        private bool pendingListar;
+
         private PermissionModel myPermission = new PermissionModel();
 
         /// <summary>
@@ -139,10 +141,13 @@ namespace SyteZo.Views.Digitation
                 //si no esta ocupado el trabajador principal se usa el principal
                 else if (!worker.IsBusy)
                 {
-                    // A request made while the worker is busy is dropped, not queued. The running
-                    // pass then replaces the loading panel just shown, using the search text it
-                    // read when it started.
+                    // A request made while the worker is busy is queued. When the running pass
+                    // ends, one more pass runs and reads the current search text.
                     worker.RunWorkerAsync();
+                }
+                else
+                {
+                    pendingListar = true;
                 }
             }
 
@@ -187,6 +192,13 @@ namespace SyteZo.Views.Digitation
 
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (pendingListar && sender == worker)
+            {
+                pendingListar = false;
+                worker.RunWorkerAsync();
+                return;
+            }
+
             panelLoading.Visibility = Visibility.Collapsed;
 
             // StateList false means the query threw. A successful call with zero rows takes the
