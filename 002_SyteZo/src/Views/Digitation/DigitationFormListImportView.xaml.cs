@@ -44,6 +44,7 @@ namespace SyteZo.Views.Digitation
         private DigitationImportModel mySearch = new DigitationImportModel();
         //validacion para el loadimg
         private readonly BackgroundWorker worker = new BackgroundWorker();
+        private bool reloadPending;
         /// <summary>
         /// Result of the last completed query. It is bound to the grid only when it has rows.
         /// </summary>
@@ -151,8 +152,8 @@ namespace SyteZo.Views.Digitation
         //evento para buscar al escribir
         private void txtSearch_Keyup(object sender, KeyEventArgs e)
         {
-            // Every key release triggers a reload. While a load is running, Listar only resets the
-            // panels and starts no new query.
+            // Every key release triggers a reload. While a load is running, Listar resets the
+            // panels and queues one more query to run after it.
             Listar();
         }
         //btn para refrescar los datos de la tabla
@@ -172,8 +173,8 @@ namespace SyteZo.Views.Digitation
         }
         /// <summary>
         /// Shows the loading panel and hides everything else, then starts the worker only if it is
-        /// idle. Calls made during a load are dropped, and the running load's completion restores
-        /// the view.
+        /// idle. Calls made during a load are remembered, and the running load's completion starts
+        /// one more load.
         /// </summary>
         private void Listar()
         {
@@ -187,6 +188,8 @@ namespace SyteZo.Views.Digitation
             //iniciamos el procesamiento del backgroundworked
             if (!worker.IsBusy)
                 worker.RunWorkerAsync();
+            else
+                reloadPending = true;
 
         }
         private void worker_DoWork(object sender, DoWorkEventArgs e)
@@ -222,6 +225,12 @@ namespace SyteZo.Views.Digitation
         /// </summary>
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (reloadPending)
+            {
+                reloadPending = false;
+                Listar();
+                return;
+            }
             //ocultamos los datos
             panelLoading.Visibility = Visibility.Collapsed;
             if (StateList)
