@@ -27,6 +27,7 @@ namespace SyteZo.Views.Digitation
         /// "Listo!" and "Alto!" results.
         /// </summary>
         bool StateAdd;
+        bool StateExiste;
         /// <summary>
         /// The last date the lists were reloaded for. fecha2 holds the newly normalised date, and
         /// the reload happens only when the two differ.
@@ -248,7 +249,7 @@ namespace SyteZo.Views.Digitation
                 if (fechaAsignada2.Length == 2 && fechaAsignada1.Length == 2 && fechaAsignada3.Length == 4 && (fechaAsignada3.StartsWith("20")))
                 {
                     DateTime fechaActual = DateTime.Today;
-                    DateTime fecha_formateada = DateTime.Parse(fechaAsignada1 + "/" + fechaAsignada2 + "/" + fechaAsignada3);
+                    DateTime fecha_formateada = DateTime.ParseExact(fechaAsignada1 + "/" + fechaAsignada2 + "/" + fechaAsignada3, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                     // Positive days mean the date is in the past and negative days mean the
                     // future. Today's date shows no message.
                     TimeSpan CalcularFecha = (fechaActual - fecha_formateada);
@@ -433,6 +434,7 @@ namespace SyteZo.Views.Digitation
 
                     // Reset first so that a missing crew or an exception ends as "Alto!".
                     StateAdd = false;
+                    StateExiste = false;
 
                     // The crew is looked up from the inspector id. With no crew (null or Id 0),
                     // nothing is saved.
@@ -445,6 +447,7 @@ namespace SyteZo.Views.Digitation
                         // StateAdd is true whenever a match exists afterwards, including one that
                         // existed before.
                         bool StateValidate = myRepository.ValidateAsignacion(model);
+                        StateExiste = StateValidate;
                         if (!StateValidate)
                         { 
                             myRepository.AddAsignacion(model);
@@ -477,7 +480,7 @@ namespace SyteZo.Views.Digitation
             panelMessage.Visibility = Visibility.Visible;
             btnFinalizar.Visibility = Visibility.Visible;
 
-            if (StateAdd)
+            if (StateAdd && !StateExiste)
             {
                 State.Text = "Listo!";
                 imageMessageListo.Visibility = Visibility.Visible;
@@ -489,7 +492,7 @@ namespace SyteZo.Views.Digitation
                 State.Text = "Alto!";
                 imageMessageAlto.Visibility = Visibility.Visible;
                 imageMessageListo.Visibility = Visibility.Collapsed;
-                Message.Text = "Los datos han sido registrados anteriormente.";
+                Message.Text = StateExiste ? "Los datos han sido registrados anteriormente." : "No se pudo registrar los datos.";
             }
         }
     }
