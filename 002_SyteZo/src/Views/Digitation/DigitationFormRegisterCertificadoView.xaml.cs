@@ -162,7 +162,7 @@ namespace SyteZo.Views.Digitation
             {
                 MessageBox.Show("Campo Desde está vacío");
             }
-            else if (txtHasta.Text.Length > 0 && txtDesde.Text.Length > 0 && Int32.Parse(txtHasta.Text) < Int32.Parse(txtDesde.Text))
+            else if (txtHasta.Text.Length > 0 && txtDesde.Text.Length > 0 && Int32.TryParse(txtHasta.Text, out int hasta) && Int32.TryParse(txtDesde.Text, out int desde) && hasta < desde)
             {
                 MessageBox.Show("Campo Desde debe ser menor al campo Hasta");
             }
@@ -250,9 +250,8 @@ namespace SyteZo.Views.Digitation
                         if (validate)
                         {
                             certifiacadoExistente += (certifiacadoExistente != "" ? ", " : "") + correlat.ToString();
-                            // StateAdd is overwritten per number, so after all rows it reflects
-                            // the last number that was either skipped or confirmed after insert.
-                            StateAdd = false;
+                            // StateAdd is left as it is here, so after all rows it is true when
+                            // any number was confirmed after insert.
                         }
                         if (!validate)
                         {
