@@ -285,8 +285,7 @@ namespace SyteZo.Views.Digitation
             }
             else
             {
-                btnCancelar_Click(null, null);
-                return;
+                this.Loaded += (s, args) => btnCancelar_Click(null, null);
             }
             // Cleared after the replay, so later edits by the clerk trigger clearing and error
             // display again.
@@ -580,8 +579,8 @@ namespace SyteZo.Views.Digitation
         });
         }
         /// <summary>
-        /// Both buttons are hidden whatever the outcome. Only a confirmed add or edit closes the
-        /// modal overlay and this window.
+        /// Only a confirmed add or edit closes the modal overlay and this window; otherwise the
+        /// input panel and both buttons are shown again.
         /// </summary>
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -598,6 +597,9 @@ namespace SyteZo.Views.Digitation
             else
             {
                 MessageBox.Show("Hubo un error no identificado. No se pueden guardar los datos. Comuníquese con el administrador", "Error");
+                panelInput.Visibility = Visibility.Visible;
+                btnGuardar.Visibility = Visibility.Visible;
+                btnCancelar.Visibility = Visibility.Visible;
             }
         }
 
@@ -1058,10 +1060,10 @@ namespace SyteZo.Views.Digitation
                     datosProduccion.PdFechaContraste = string.Empty;
                     if (t_month.Length == 2 && t_day.Length == 2 && t_year.Length == 4 && t_year.StartsWith("20") && datosProgramacion.ProgramacionFechaProgramada != string.Empty)
                     {
-                        // DateTime.Parse uses the current culture. The contrast string is built as
-                        // day/month/year, so both parses assume a day-first culture.
-                        DateTime fechaProgramada = DateTime.Parse(datosProgramacion.ProgramacionFechaProgramada.ToString());
-                        DateTime fechaContraste = DateTime.Parse(t_day + "/" + t_month + "/" + t_year);
+                        // Both texts are day/month/year, so both are parsed with that exact
+                        // pattern whatever the current culture.
+                        DateTime fechaProgramada = DateTime.ParseExact(datosProgramacion.ProgramacionFechaProgramada.ToString(), "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                        DateTime fechaContraste = DateTime.ParseExact(t_day + "/" + t_month + "/" + t_year, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                         // Both dates have no time part, so the difference is whole days. A
                         // contrast two days after the schedule gives TotalDays 2 and an alert. An
                         // earlier date shows an error message but is still stored.
