@@ -1,5 +1,6 @@
 using SyteZo.Models;
 using System;
+using System.Globalization;
 using System.Windows;
 
 namespace SyteZo.Views.Digitation
@@ -350,6 +351,7 @@ namespace SyteZo.Views.Digitation
                 int comboMaterialFusibleRecuperoValue = comboMaterialFusibleRecupero.SelectedIndex;
                 if (datosProduccion.PdFusibleIndexRecupero != comboMaterialFusibleRecuperoValue.ToString())
                 {
+                    quitarMaterialRecupero(datosProduccion.PdFusibleSubcategoriaRecupero);
                     datosProduccion.PdFusibleIndexRecupero = comboMaterialFusibleRecuperoValue.ToString();
                     switch (comboMaterialFusibleRecupero.SelectedIndex)
                     {
@@ -529,7 +531,7 @@ namespace SyteZo.Views.Digitation
                     quitarMaterialInstalado(datosProduccion.PdConductorIdMaterialInstalado);
                     datosProduccion.PdConductorIdMaterialInstalado = comboMaterialConductor.SelectedValue.ToString();
                     // The quantity is fractional, so it is read with double.Parse rather than
-                    // int.Parse. double.Parse uses the current culture's decimal separator.
+                    // int.Parse. It is parsed with the invariant culture, so the dot is the decimal separator.
                     datosProduccion.PdConductorCantidadInstalado = "0.2";
                     Console.WriteLine("---");
                     Console.WriteLine("datosProduccion.PdConductorIdMaterialInstalado " + datosProduccion.PdConductorIdMaterialInstalado);
@@ -539,7 +541,7 @@ namespace SyteZo.Views.Digitation
 
                     materialInstalado.IdProduccion = IdRegistroProduccion;
                     materialInstalado.MaterialId = int.Parse(datosProduccion.PdConductorIdMaterialInstalado);
-                    materialInstalado.MaterialCantidad = double.Parse(datosProduccion.PdConductorCantidadInstalado);
+                    materialInstalado.MaterialCantidad = double.Parse(datosProduccion.PdConductorCantidadInstalado, CultureInfo.InvariantCulture);
                     materialInstalado.MaterialTipo = "0";
                     Console.WriteLine("---");
                     Console.WriteLine("materialInstalado.IdProduccion " + materialInstalado.PdConductorIdMaterialInstalado);
