@@ -20,7 +20,7 @@ namespace SyteZo.Views.Digitation
             // A slot counts as filled only when a material is selected and the quantity is above
             // zero. If any part fails, the else branch removes the slot's entry and clears the
             // quantity.
-            if (comboMaterial02.SelectedIndex > -1 && txtMaterial02Cantidad.Text.Length > 0 && double.Parse(txtMaterial02Cantidad.Text) > 0)
+            if (comboMaterial02.SelectedIndex > -1 && txtMaterial02Cantidad.Text.Length > 0 && double.TryParse(txtMaterial02Cantidad.Text, out double cantidadIngresada) && cantidadIngresada > 0)
             {
                 // The trimmed text is the value stored and compared. "5" and "5.0" are different
                 // strings, so changing one to the other runs the stock check again.
@@ -114,8 +114,9 @@ namespace SyteZo.Views.Digitation
                 {
                     quitarMaterialInstalado(datosProduccion.PdMaterial03IdMaterialInstalado);
                     datosProduccion.PdMaterial03IdMaterialInstalado = comboMaterial03IdMaterialPost;
+                    datosProduccion.PdMaterial03CantidadInstalado = string.Empty;
                     // A newly chosen material always starts with type "0". The stored quantity is
-                    // kept, and it is what the quantity handler later compares against.
+                    // cleared, so the quantity handler checks the amount again for the new material.
                     datosProduccion.PdMaterial03TipoInstalado = "0";
                 }
             }
@@ -139,7 +140,7 @@ namespace SyteZo.Views.Digitation
         /// </summary>
         private void txtMaterial03Cantidad_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (comboMaterial03.SelectedIndex > -1 && txtMaterial03Cantidad.Text.Length > 0 && double.Parse(txtMaterial03Cantidad.Text) > 0)
+            if (comboMaterial03.SelectedIndex > -1 && txtMaterial03Cantidad.Text.Length > 0 && double.TryParse(txtMaterial03Cantidad.Text, out double cantidadIngresada) && cantidadIngresada > 0)
             {
                 String txtMaterial03CantidadPost = txtMaterial03Cantidad.Text.Trim().ToString();
                 // An unchanged text skips the stock query and keeps the existing entry.
@@ -211,6 +212,7 @@ namespace SyteZo.Views.Digitation
                     // Removal uses the old id, so it has to run before the overwrite below.
                     quitarMaterialInstalado(datosProduccion.PdMaterial04IdMaterialInstalado);
                     datosProduccion.PdMaterial04IdMaterialInstalado = comboMaterial04IdMaterialPost;
+                    datosProduccion.PdMaterial04CantidadInstalado = string.Empty;
                     datosProduccion.PdMaterial04TipoInstalado = "0";
                 }
             }
@@ -230,7 +232,7 @@ namespace SyteZo.Views.Digitation
         /// </summary>
         private void txtMaterial04Cantidad_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (comboMaterial04.SelectedIndex > -1 && txtMaterial04Cantidad.Text.Length > 0 && double.Parse(txtMaterial04Cantidad.Text) > 0)
+            if (comboMaterial04.SelectedIndex > -1 && txtMaterial04Cantidad.Text.Length > 0 && double.TryParse(txtMaterial04Cantidad.Text, out double cantidadIngresada) && cantidadIngresada > 0)
             {
                 String txtMaterial04CantidadPost = txtMaterial04Cantidad.Text.Trim().ToString();
                 // An unchanged text skips the check.
@@ -299,6 +301,7 @@ namespace SyteZo.Views.Digitation
                     // Removal uses the old id before it is overwritten.
                     quitarMaterialInstalado(datosProduccion.PdMaterial05IdMaterialInstalado);
                     datosProduccion.PdMaterial05IdMaterialInstalado = comboMaterial05IdMaterialPost;
+                    datosProduccion.PdMaterial05CantidadInstalado = string.Empty;
                     datosProduccion.PdMaterial05TipoInstalado = "0";
                 }
             }
@@ -318,7 +321,7 @@ namespace SyteZo.Views.Digitation
         /// </summary>
         private void txtMaterial05Cantidad_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (comboMaterial05.SelectedIndex > -1 && txtMaterial05Cantidad.Text.Length > 0 && double.Parse(txtMaterial05Cantidad.Text) > 0)
+            if (comboMaterial05.SelectedIndex > -1 && txtMaterial05Cantidad.Text.Length > 0 && double.TryParse(txtMaterial05Cantidad.Text, out double cantidadIngresada) && cantidadIngresada > 0)
             {
                 String txtMaterial05CantidadPost = txtMaterial05Cantidad.Text.Trim().ToString();
                 // An unchanged text skips the check.
@@ -387,6 +390,7 @@ namespace SyteZo.Views.Digitation
                     // Removal uses the old id before it is overwritten.
                     quitarMaterialInstalado(datosProduccion.PdMaterial06IdMaterialInstalado);
                     datosProduccion.PdMaterial06IdMaterialInstalado = comboMaterial06IdMaterialPost;
+                    datosProduccion.PdMaterial06CantidadInstalado = string.Empty;
                     datosProduccion.PdMaterial06TipoInstalado = "0";
                 }
             }
@@ -406,7 +410,7 @@ namespace SyteZo.Views.Digitation
         /// </summary>
         private void txtMaterial06Cantidad_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (comboMaterial06.SelectedIndex > -1 && txtMaterial06Cantidad.Text.Length > 0 && double.Parse(txtMaterial06Cantidad.Text) > 0)
+            if (comboMaterial06.SelectedIndex > -1 && txtMaterial06Cantidad.Text.Length > 0 && double.TryParse(txtMaterial06Cantidad.Text, out double cantidadIngresada) && cantidadIngresada > 0)
             {
                 String txtMaterial06CantidadPost = txtMaterial06Cantidad.Text.Trim().ToString();
                 // An unchanged text skips the check.
@@ -475,6 +479,7 @@ namespace SyteZo.Views.Digitation
                     // Removal uses the old id before it is overwritten.
                     quitarMaterialInstalado(datosProduccion.PdMaterial07IdMaterialInstalado);
                     datosProduccion.PdMaterial07IdMaterialInstalado = comboMaterial07IdMaterialPost;
+                    datosProduccion.PdMaterial07CantidadInstalado = string.Empty;
                     datosProduccion.PdMaterial07TipoInstalado = "0";
                 }
             }
@@ -494,7 +499,7 @@ namespace SyteZo.Views.Digitation
         /// </summary>
         private void txtMaterial07Cantidad_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (comboMaterial07.SelectedIndex > -1 && txtMaterial07Cantidad.Text.Length > 0 && double.Parse(txtMaterial07Cantidad.Text) > 0)
+            if (comboMaterial07.SelectedIndex > -1 && txtMaterial07Cantidad.Text.Length > 0 && double.TryParse(txtMaterial07Cantidad.Text, out double cantidadIngresada) && cantidadIngresada > 0)
             {
                 String txtMaterial07CantidadPost = txtMaterial07Cantidad.Text.Trim().ToString();
                 // An unchanged text skips the check.
@@ -563,6 +568,7 @@ namespace SyteZo.Views.Digitation
                     // Removal uses the old id before it is overwritten.
                     quitarMaterialInstalado(datosProduccion.PdMaterial08IdMaterialInstalado);
                     datosProduccion.PdMaterial08IdMaterialInstalado = comboMaterial08IdMaterialPost;
+                    datosProduccion.PdMaterial08CantidadInstalado = string.Empty;
                     datosProduccion.PdMaterial08TipoInstalado = "0";
                 }
             }
@@ -582,7 +588,7 @@ namespace SyteZo.Views.Digitation
         /// </summary>
         private void txtMaterial08Cantidad_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (comboMaterial08.SelectedIndex > -1 && txtMaterial08Cantidad.Text.Length > 0 && double.Parse(txtMaterial08Cantidad.Text) > 0)
+            if (comboMaterial08.SelectedIndex > -1 && txtMaterial08Cantidad.Text.Length > 0 && double.TryParse(txtMaterial08Cantidad.Text, out double cantidadIngresada) && cantidadIngresada > 0)
             {
                 String txtMaterial08CantidadPost = txtMaterial08Cantidad.Text.Trim().ToString();
                 // An unchanged text skips the check.
@@ -651,6 +657,7 @@ namespace SyteZo.Views.Digitation
                     // Removal uses the old id before it is overwritten.
                     quitarMaterialInstalado(datosProduccion.PdMaterial09IdMaterialInstalado);
                     datosProduccion.PdMaterial09IdMaterialInstalado = comboMaterial09IdMaterialPost;
+                    datosProduccion.PdMaterial09CantidadInstalado = string.Empty;
                     datosProduccion.PdMaterial09TipoInstalado = "0";
                 }
             }
@@ -670,7 +677,7 @@ namespace SyteZo.Views.Digitation
         /// </summary>
         private void txtMaterial09Cantidad_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (comboMaterial09.SelectedIndex > -1 && txtMaterial09Cantidad.Text.Length > 0 && double.Parse(txtMaterial09Cantidad.Text) > 0)
+            if (comboMaterial09.SelectedIndex > -1 && txtMaterial09Cantidad.Text.Length > 0 && double.TryParse(txtMaterial09Cantidad.Text, out double cantidadIngresada) && cantidadIngresada > 0)
             {
                 String txtMaterial09CantidadPost = txtMaterial09Cantidad.Text.Trim().ToString();
                 // An unchanged text skips the check.
@@ -739,6 +746,7 @@ namespace SyteZo.Views.Digitation
                     // Removal uses the old id before it is overwritten.
                     quitarMaterialInstalado(datosProduccion.PdMaterial10IdMaterialInstalado);
                     datosProduccion.PdMaterial10IdMaterialInstalado = comboMaterial10IdMaterialPost;
+                    datosProduccion.PdMaterial10CantidadInstalado = string.Empty;
                     datosProduccion.PdMaterial10TipoInstalado = "0";
                 }
             }
@@ -758,7 +766,7 @@ namespace SyteZo.Views.Digitation
         /// </summary>
         private void txtMaterial10Cantidad_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (comboMaterial10.SelectedIndex > -1 && txtMaterial10Cantidad.Text.Length > 0 && double.Parse(txtMaterial10Cantidad.Text) > 0)
+            if (comboMaterial10.SelectedIndex > -1 && txtMaterial10Cantidad.Text.Length > 0 && double.TryParse(txtMaterial10Cantidad.Text, out double cantidadIngresada) && cantidadIngresada > 0)
             {
                 String txtMaterial10CantidadPost = txtMaterial10Cantidad.Text.Trim().ToString();
                 // An unchanged text skips the check.
@@ -827,6 +835,7 @@ namespace SyteZo.Views.Digitation
                     // Removal uses the old id before it is overwritten.
                     quitarMaterialInstalado(datosProduccion.PdMaterial11IdMaterialInstalado);
                     datosProduccion.PdMaterial11IdMaterialInstalado = comboMaterial11IdMaterialPost;
+                    datosProduccion.PdMaterial11CantidadInstalado = string.Empty;
                     datosProduccion.PdMaterial11TipoInstalado = "0";
                 }
             }
