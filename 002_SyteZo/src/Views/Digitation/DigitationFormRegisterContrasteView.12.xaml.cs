@@ -17,7 +17,7 @@ namespace SyteZo.Views.Digitation
         {
             // The length check comes before the parse, so an empty box skips parsing. An empty,
             // zero or negative quantity, or no selected material, falls to the clearing branch.
-            if (comboMaterial11.SelectedIndex > -1 && txtMaterial11Cantidad.Text.Length > 0 && double.Parse(txtMaterial11Cantidad.Text) > 0)
+            if (comboMaterial11.SelectedIndex > -1 && txtMaterial11Cantidad.Text.Length > 0 && double.TryParse(txtMaterial11Cantidad.Text, out double cantidadTexto11) && cantidadTexto11 > 0)
             {
                 string data = txtMaterial11Cantidad.Text.Trim().ToString();
                 // If the text equals the stored quantity, nothing is re-checked and the existing
@@ -94,9 +94,10 @@ namespace SyteZo.Views.Digitation
                 {
                     quitarMaterialInstalado(datosProduccion.PdMaterial12IdMaterialInstalado);
                     datosProduccion.PdMaterial12IdMaterialInstalado = data;
-                    // Selecting a different material sets the type to "0" and leaves the stored
-                    // quantity untouched.
+                    // Selecting a different material sets the type to "0" and clears the stored
+                    // quantity, so the quantity is checked again for the new material.
                     datosProduccion.PdMaterial12TipoInstalado = "0";     
+                    datosProduccion.PdMaterial12CantidadInstalado = string.Empty;
                 }
             }
             else
@@ -111,7 +112,7 @@ namespace SyteZo.Views.Digitation
 
         private void txtMaterial12Cantidad_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (comboMaterial12.SelectedIndex > -1 && txtMaterial12Cantidad.Text.Length > 0 && double.Parse(txtMaterial12Cantidad.Text) > 0)
+            if (comboMaterial12.SelectedIndex > -1 && txtMaterial12Cantidad.Text.Length > 0 && double.TryParse(txtMaterial12Cantidad.Text, out double cantidadTexto12) && cantidadTexto12 > 0)
             {
                 string data = txtMaterial12Cantidad.Text.Trim().ToString();
                 if (datosProduccion.PdMaterial12CantidadInstalado != data)
