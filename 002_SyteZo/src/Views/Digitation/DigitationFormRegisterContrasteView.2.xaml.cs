@@ -461,7 +461,7 @@ namespace SyteZo.Views.Digitation
                         MessageBox.Show("Campo de Precinto #2 del medidor instalado es incorrecto. Ingrese un valor válido", "Error");
                         return;
                     }
-                    if (txtPrecintoRetirado3.Text.Length > 0 && (txtPrecintoInstalado3.Text != datosProduccion.PdPrecintoInstalado3))
+                    if (txtPrecintoInstalado3.Text.Length > 0 && (txtPrecintoInstalado3.Text != datosProduccion.PdPrecintoInstalado3))
                     {
                         MessageBox.Show("Campo de Precinto #3 del medidor instalado es incorrecto. Ingrese un valor válido", "Error");
                         return;
