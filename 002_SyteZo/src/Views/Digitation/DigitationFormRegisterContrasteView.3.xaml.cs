@@ -209,7 +209,7 @@ namespace SyteZo.Views.Digitation
                     {
                         IdProduccion = idProduccion,
                         MaterialId = int.Parse(material.Id),
-                        MaterialCantidad = double.Parse(material.cantidad) >= 1 ? int.Parse(material.cantidad) : double.Parse(material.cantidad),
+                        MaterialCantidad = double.Parse(material.cantidad),
                         MaterialTipo = material.Tipo
                     };
 
@@ -271,7 +271,7 @@ namespace SyteZo.Views.Digitation
                         SubcategoriaId = int.Parse(material.subcategoriaIndex),
                         MaterialIndex = material.categoriaIndex,
                         Material = material.nombre,
-                        MaterialCantidad = double.Parse(material.cantidad) >= 1 ? int.Parse(material.cantidad) : double.Parse(material.cantidad),
+                        MaterialCantidad = double.Parse(material.cantidad),
                     };
 
                     myRepository.AddMaterialesRecupero(modelo);
