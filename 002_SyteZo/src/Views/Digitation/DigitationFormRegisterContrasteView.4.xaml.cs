@@ -290,7 +290,7 @@ namespace SyteZo.Views.Digitation
                 }
                 // With campo 4, the inspector is kept but the assistant data is cleared, because
                 // the assistants depend on the inspector.
-                if (5 > campo)
+                if (5 >= campo)
                 {
                     datosProduccion.PdAsistenteNombreCompleto = string.Empty;
                     datosProduccion.PdAsistenteNombre = string.Empty;
@@ -449,8 +449,8 @@ namespace SyteZo.Views.Digitation
                         // year starting with "20", and a scheduled date to compare against.
                         if (valoresMonthFechaIngreso.Length == 2 && valoresDayFechaIngreso.Length == 2 && valoresYearFechaIngreso.Length == 4 && valoresYearFechaIngreso.StartsWith("20") && datosProgramacion.ProgramacionFechaProgramada != string.Empty)
                         {
-                            DateTime fechaProgramada = DateTime.Parse(datosProgramacion.ProgramacionFechaProgramada.ToString());
-                            DateTime fechaSelect = DateTime.Parse(valoresDayFechaIngreso + "/" + valoresMonthFechaIngreso + "/" + valoresYearFechaIngreso);
+                            DateTime fechaProgramada = DateTime.ParseExact(datosProgramacion.ProgramacionFechaProgramada.ToString(), "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                            DateTime fechaSelect = DateTime.ParseExact(valoresDayFechaIngreso + "/" + valoresMonthFechaIngreso + "/" + valoresYearFechaIngreso, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                             // This is the visit date minus the scheduled date, in days. A visit
                             // two days after the scheduled date gives 2 and an alert; a visit one
                             // day before gives -1 and an error. In both cases the date is still
