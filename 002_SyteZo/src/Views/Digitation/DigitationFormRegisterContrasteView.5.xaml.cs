@@ -78,8 +78,7 @@ namespace SyteZo.Views.Digitation
 
                             // Underscores, dots and backslashes left inside a part are stripped,
                             // so a partly typed "8_" becomes "8". A part that is still not digits
-                            // after this, such as an empty one, makes int.Parse below throw a
-                            // FormatException.
+                            // after this, such as an empty one, skips the checks below.
                             Regex regex12 = new Regex(@"(\\|_|\.)");
                             inicioHora = regex12.Replace(inicioHora.ToString(), Constants.EmptyString);
                             inicioMinuto = regex12.Replace(inicioMinuto.ToString(), Constants.EmptyString);
@@ -103,19 +102,19 @@ namespace SyteZo.Views.Digitation
                                 horaFiN = regex12.Replace(horaFiN.ToString(), Constants.EmptyString);
                                 horaFiM = regex12.Replace(horaFiM.ToString(), Constants.EmptyString);
 
-                                if (int.Parse(horaFiN.ToString()) >= 0 && int.Parse(inicioHora.ToString()) >= 0 && int.Parse(horaFiM.ToString()) >= 0 && int.Parse(inicioMinuto.ToString()) >= 0)
+                                if (int.TryParse(horaFiN, out int finH) && finH >= 0 && int.TryParse(inicioHora, out int iniH) && iniH >= 0 && int.TryParse(horaFiM, out int finM) && finM >= 0 && int.TryParse(inicioMinuto, out int iniM) && iniM >= 0)
                                 {
                                     //Controlar que la diferencia de horas no sea mayor a 120 min o menos que 14 min
 
-                                    string horaInic = datosProduccion.PdFechaContraste + Constants.SpaceString + datosProduccion.PdHoraInicio + ":00";
-                                    // The date and the raw stored times, not the cleaned parts,
-                                    // are joined and parsed with the current culture, so
+                                    string horaInic = datosProduccion.PdFechaContraste + Constants.SpaceString + inicioHora + ":" + inicioMinuto + ":00";
+                                    // The date and the cleaned hour and minute parts are joined
+                                    // and parsed with the current culture, so
                                     // PdFechaContraste and the times must be in a format that
                                     // culture accepts. Both sides share the date and get ":00"
                                     // seconds, so the difference is a whole number of minutes.
                                     DateTime horaI = DateTime.Parse(horaInic);
 
-                                    string horaFi = datosProduccion.PdFechaContraste + Constants.SpaceString + datosProduccion.PdHoraFin + ":00";
+                                    string horaFi = datosProduccion.PdFechaContraste + Constants.SpaceString + horaFiN + ":" + horaFiM + ":00";
                                     DateTime horaF = DateTime.Parse(horaFi);
 
                                     var horaResta = (horaF - horaI);
