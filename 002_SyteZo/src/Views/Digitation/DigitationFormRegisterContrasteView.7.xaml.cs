@@ -13,9 +13,9 @@ namespace SyteZo.Views.Digitation
     {
         private void txtPrecintoInstalado1_LostFocus(object sender, RoutedEventArgs e)
         {
-            // Duplicates are compared exactly as typed, before the trim and upper-casing further
-            // down. On a match the field is cleared without any database lookup.
-            if (txtPrecintoInstalado1.Text.Length > 0 && txtPrecintoInstalado2.Text.Length > 0 && txtPrecintoInstalado1.Text == txtPrecintoInstalado2.Text)
+            // Duplicates are compared trimmed and upper-cased, the same form that gets stored
+            // further down. On a match the field is cleared without any database lookup.
+            if (txtPrecintoInstalado1.Text.Length > 0 && txtPrecintoInstalado2.Text.Length > 0 && txtPrecintoInstalado1.Text.Trim().ToUpper() == txtPrecintoInstalado2.Text.Trim().ToUpper())
             {
                 // loadInit only mutes this prompt; the field is still cleared. The stock and
                 // assignment messages further down are not muted by it.
@@ -23,7 +23,7 @@ namespace SyteZo.Views.Digitation
                 txtPrecintoInstalado1.Text = string.Empty;
                 datosProduccion.PdPrecintoInstalado1 = string.Empty;
             }
-            else if (txtPrecintoInstalado1.Text.Length > 0 && txtPrecintoInstalado3.Text.Length > 0 && txtPrecintoInstalado1.Text == txtPrecintoInstalado3.Text)
+            else if (txtPrecintoInstalado1.Text.Length > 0 && txtPrecintoInstalado3.Text.Length > 0 && txtPrecintoInstalado1.Text.Trim().ToUpper() == txtPrecintoInstalado3.Text.Trim().ToUpper())
             {
                 if (!loadInit) MessageBox.Show("Serie de precinto #1 NO DEBE SER IGUAL a la serie de precinto #3.", "Alerta");
                 txtPrecintoInstalado1.Text = string.Empty;
@@ -276,14 +276,14 @@ namespace SyteZo.Views.Digitation
         /// </summary>
         private void txtPrecintoInstalado2_LostFocus(object sender, RoutedEventArgs e)
         {
-            // Compared as typed, before normalization, so the field is cleared without any lookup.
-            if (txtPrecintoInstalado2.Text.Length > 0 && txtPrecintoInstalado1.Text.Length > 0 && txtPrecintoInstalado2.Text == txtPrecintoInstalado1.Text)
+            // Compared trimmed and upper-cased, so the field is cleared without any lookup.
+            if (txtPrecintoInstalado2.Text.Length > 0 && txtPrecintoInstalado1.Text.Length > 0 && txtPrecintoInstalado2.Text.Trim().ToUpper() == txtPrecintoInstalado1.Text.Trim().ToUpper())
             {
                 if (!loadInit) MessageBox.Show("Serie de precinto #2 NO DEBE SER IGUAL a la serie de precinto #1.", "Alerta");
                 txtPrecintoInstalado2.Text = string.Empty;
                 datosProduccion.PdPrecintoInstalado2 = string.Empty;
             }
-            else if (txtPrecintoInstalado2.Text.Length > 0 && txtPrecintoInstalado3.Text.Length > 0 && txtPrecintoInstalado2.Text == txtPrecintoInstalado3.Text)
+            else if (txtPrecintoInstalado2.Text.Length > 0 && txtPrecintoInstalado3.Text.Length > 0 && txtPrecintoInstalado2.Text.Trim().ToUpper() == txtPrecintoInstalado3.Text.Trim().ToUpper())
             {
                 if (!loadInit) MessageBox.Show("Serie de precinto #2 NO DEBE SER IGUAL a la serie de precinto #3.", "Alerta");
                 txtPrecintoInstalado2.Text = string.Empty;
@@ -477,14 +477,14 @@ namespace SyteZo.Views.Digitation
         /// </summary>
         private void txtPrecintoInstalado3_LostFocus(object sender, RoutedEventArgs e)
         {
-            // Compared as typed, before normalization, so the field is cleared without any lookup.
-            if (txtPrecintoInstalado3.Text.Length > 0 && txtPrecintoInstalado1.Text.Length > 0 && txtPrecintoInstalado3.Text == txtPrecintoInstalado1.Text)
+            // Compared trimmed and upper-cased, so the field is cleared without any lookup.
+            if (txtPrecintoInstalado3.Text.Length > 0 && txtPrecintoInstalado1.Text.Length > 0 && txtPrecintoInstalado3.Text.Trim().ToUpper() == txtPrecintoInstalado1.Text.Trim().ToUpper())
             {
                 if (!loadInit) MessageBox.Show("Serie de precinto #3 NO DEBE SER IGUAL a la serie de precinto #1.", "Alerta");
                 txtPrecintoInstalado3.Text = string.Empty;
                 datosProduccion.PdPrecintoInstalado3 = string.Empty;
             }
-            else if (txtPrecintoInstalado3.Text.Length > 0 && txtPrecintoInstalado2.Text.Length > 0 && txtPrecintoInstalado3.Text == txtPrecintoInstalado2.Text)
+            else if (txtPrecintoInstalado3.Text.Length > 0 && txtPrecintoInstalado2.Text.Length > 0 && txtPrecintoInstalado3.Text.Trim().ToUpper() == txtPrecintoInstalado2.Text.Trim().ToUpper())
             {
                 if (!loadInit) MessageBox.Show("Serie de precinto #3 NO DEBE SER IGUAL a la serie de precinto #2.", "Alerta");
                 txtPrecintoInstalado3.Text = string.Empty;
