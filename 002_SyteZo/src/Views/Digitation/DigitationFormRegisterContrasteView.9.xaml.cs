@@ -104,16 +104,16 @@ namespace SyteZo.Views.Digitation
         private void txtPrecintoRetirado1_LostFocus(object sender, RoutedEventArgs e)
         {
             // The duplicate checks run before the change check, so they fire even when the value
-            // is already stored. The comparison is exact and uses the text as typed, before this
-            // field is trimmed and upper-cased below. On a match, the field and its stored serial
+            // is already stored. The comparison trims and upper-cases both values, the same way
+            // this field is normalized below. On a match, the field and its stored serial
             // are both cleared and nothing else runs.
-            if (txtPrecintoRetirado1.Text.Length > 0 && txtPrecintoRetirado2.Text.Length > 0 && txtPrecintoRetirado1.Text == txtPrecintoRetirado2.Text)
+            if (txtPrecintoRetirado1.Text.Length > 0 && txtPrecintoRetirado2.Text.Length > 0 && txtPrecintoRetirado1.Text.Trim().ToUpper() == txtPrecintoRetirado2.Text.Trim().ToUpper())
             {
                 if (!loadInit) MessageBox.Show("Serie de precinto #1 NO DEBE SER IGUAL a la serie de precinto #2.", "Alerta");
                 txtPrecintoRetirado1.Text = string.Empty; datosProduccion.PdPrecintoRetirado1 = string.Empty;
                 return;
             }
-            if (txtPrecintoRetirado1.Text.Length > 0 && txtPrecintoRetirado3.Text.Length > 0 && txtPrecintoRetirado1.Text == txtPrecintoRetirado3.Text)
+            if (txtPrecintoRetirado1.Text.Length > 0 && txtPrecintoRetirado3.Text.Length > 0 && txtPrecintoRetirado1.Text.Trim().ToUpper() == txtPrecintoRetirado3.Text.Trim().ToUpper())
             {
                 if (!loadInit) MessageBox.Show("Serie de precinto #1 NO DEBE SER IGUAL a la serie de precinto #3.", "Alerta");
                 txtPrecintoRetirado1.Text = string.Empty; datosProduccion.PdPrecintoRetirado1 = string.Empty;
@@ -158,13 +158,13 @@ namespace SyteZo.Views.Digitation
         }
         private void txtPrecintoRetirado2_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (txtPrecintoRetirado2.Text.Length > 0 && txtPrecintoRetirado1.Text.Length > 0 && txtPrecintoRetirado2.Text == txtPrecintoRetirado1.Text)
+            if (txtPrecintoRetirado2.Text.Length > 0 && txtPrecintoRetirado1.Text.Length > 0 && txtPrecintoRetirado2.Text.Trim().ToUpper() == txtPrecintoRetirado1.Text.Trim().ToUpper())
             {
                 if (!loadInit) MessageBox.Show("Serie de precinto #2 NO DEBE SER IGUAL a la serie de precinto #1.", "Alerta");
                 txtPrecintoRetirado2.Text = string.Empty; datosProduccion.PdPrecintoRetirado2 = string.Empty;
                 return;
             }
-            if (txtPrecintoRetirado2.Text.Length > 0 && txtPrecintoRetirado3.Text.Length > 0 && txtPrecintoRetirado2.Text == txtPrecintoRetirado3.Text)
+            if (txtPrecintoRetirado2.Text.Length > 0 && txtPrecintoRetirado3.Text.Length > 0 && txtPrecintoRetirado2.Text.Trim().ToUpper() == txtPrecintoRetirado3.Text.Trim().ToUpper())
             {
                 if (!loadInit) MessageBox.Show("Serie de precinto #2 NO DEBE SER IGUAL a la serie de precinto #3.", "Alerta");
                 txtPrecintoRetirado2.Text = string.Empty; datosProduccion.PdPrecintoRetirado2 = string.Empty;
@@ -204,13 +204,13 @@ namespace SyteZo.Views.Digitation
         {
             // Seal 3 is checked against seal 2 first, then seal 1; either match clears seal 3
             // only.
-            if (txtPrecintoRetirado3.Text.Length > 0 && txtPrecintoRetirado2.Text.Length > 0 && txtPrecintoRetirado3.Text == txtPrecintoRetirado2.Text)
+            if (txtPrecintoRetirado3.Text.Length > 0 && txtPrecintoRetirado2.Text.Length > 0 && txtPrecintoRetirado3.Text.Trim().ToUpper() == txtPrecintoRetirado2.Text.Trim().ToUpper())
             {
                 if (!loadInit) MessageBox.Show("Serie de precinto #3 NO DEBE SER IGUAL a la serie de precinto #2.", "Alerta");
                 txtPrecintoRetirado3.Text = string.Empty; datosProduccion.PdPrecintoRetirado3 = string.Empty;
                 return;
             }
-            if (txtPrecintoRetirado3.Text.Length > 0 && txtPrecintoRetirado1.Text.Length > 0 && txtPrecintoRetirado3.Text == txtPrecintoRetirado1.Text)
+            if (txtPrecintoRetirado3.Text.Length > 0 && txtPrecintoRetirado1.Text.Length > 0 && txtPrecintoRetirado3.Text.Trim().ToUpper() == txtPrecintoRetirado1.Text.Trim().ToUpper())
             {
                 if (!loadInit) MessageBox.Show("Serie de precinto #3 NO DEBE SER IGUAL a la serie de precinto #1.", "Alerta");
                 txtPrecintoRetirado3.Text = string.Empty; datosProduccion.PdPrecintoRetirado3 = string.Empty;
