@@ -63,7 +63,7 @@ namespace SyteZo.Views.Digitation
             else
             {
                 quitarMaterialInstalado(datosProduccion.PdTapaIdMaterialInstalado);
-                quitarMaterialInstalado(datosProduccion.PdTapaIdMaterialInstalado);
+                quitarMaterialRecupero(datosProduccion.PdTapaSubcategoriaRecupero);
 
 
                 datosProduccion.PdTapaIdMaterialInstalado = string.Empty;
@@ -709,6 +709,7 @@ namespace SyteZo.Views.Digitation
                     quitarMaterialInstalado(datosProduccion.PdMaterial01IdMaterialInstalado);
 
                     datosProduccion.PdMaterial01IdMaterialInstalado = materialDefault;
+                    datosProduccion.PdMaterial01CantidadInstalado = string.Empty;
                     datosProduccion.PdMaterial01TipoInstalado = "0";
                 }
             }
@@ -731,10 +732,10 @@ namespace SyteZo.Views.Digitation
         /// </summary>
         private void txtMaterial01Cantidad_LostFocus(object sender, RoutedEventArgs e)
         {           
-            // The conditions short-circuit from left to right, so double.Parse only runs on
-            // non-empty text. Non-numeric text still makes it throw FormatException. A zero or
-            // negative amount falls to the else branch.
-            if (comboMaterial01.SelectedIndex > -1 && txtMaterial01Cantidad.Text.Length > 0 && double.Parse(txtMaterial01Cantidad.Text) > 0)
+            // The conditions short-circuit from left to right, so double.TryParse only runs on
+            // non-empty text. Non-numeric text, or a zero or negative amount, falls to the else
+            // branch.
+            if (comboMaterial01.SelectedIndex > -1 && txtMaterial01Cantidad.Text.Length > 0 && double.TryParse(txtMaterial01Cantidad.Text, out double cantidadIngresada) && cantidadIngresada > 0)
             {
                 // The trimmed text is what gets stored and compared. double.Parse accepts
                 // surrounding whitespace by default, so " 3" and "3" parse alike.
@@ -809,6 +810,7 @@ namespace SyteZo.Views.Digitation
                     quitarMaterialInstalado(datosProduccion.PdMaterial02IdMaterialInstalado);
 
                     datosProduccion.PdMaterial02IdMaterialInstalado = materialDefault;
+                    datosProduccion.PdMaterial02CantidadInstalado = string.Empty;
                     datosProduccion.PdMaterial02TipoInstalado = "0";
                 }
             }
