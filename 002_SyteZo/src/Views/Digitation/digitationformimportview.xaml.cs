@@ -237,11 +237,8 @@ namespace SyteZo.Views.Digitation
                 if (ofd.ShowDialog() == true)
                 {
                     string filePath = ofd.FileName;
-                    string fileExtension = System.IO.Path.GetExtension(filePath);
+                    string fileExtension = System.IO.Path.GetExtension(filePath).ToLowerInvariant();
 
-                    // The comparison is case-sensitive. A name with an upper-case extension
-                    // matches none of these, and the dialog closes with nothing loaded and no
-                    // message.
                     if (fileExtension == ".xls" || fileExtension == ".xlsx" || fileExtension == ".xlsm")
                     {
                         if (System.IO.File.Exists(filePath))
@@ -616,7 +613,7 @@ namespace SyteZo.Views.Digitation
 
         private void Worker_RunWorkerCompleted_Guardar(object sender, RunWorkerCompletedEventArgs e)
         {
-            // This handler does not look at e.Error; every outcome shows either the "Listo!" or
+            // Every outcome, including an error raised while saving, shows either the "Listo!" or
             // the "Alto!" message.
             panelContinuar.Visibility = Visibility.Hidden;
             panelLoadingImage.Visibility = Visibility.Hidden;
@@ -624,7 +621,14 @@ namespace SyteZo.Views.Digitation
             btnGuardar.Visibility = Visibility.Hidden;
             btnCancelar.Visibility = Visibility.Hidden;
             btnFinalizar.Visibility = Visibility.Visible;
-            if (StateAdd)
+            if (e.Error != null)
+            {
+                State.Text = "Alto!";
+                imageMessageAlto.Visibility = Visibility.Visible;
+                imageMessageListo.Visibility = Visibility.Hidden;
+                Message.Text = "Se ha producido un error al registrar los datos:\n" + e.Error.Message;
+            }
+            else if (StateAdd)
             {
                 State.Text = "Listo!";
                 imageMessageListo.Visibility = Visibility.Visible;
