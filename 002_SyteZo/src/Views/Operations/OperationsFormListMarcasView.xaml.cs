@@ -17,8 +17,8 @@ namespace SyteZo.Views.Operations
     public partial class OperationsFormListMarcasView : Window
     {
         /// <summary>
-        /// Holds the single instance handed out by GetviewListaMarcas. Nothing in this class clears
-        /// it, so it stays set after the window closes.
+        /// Holds the single instance handed out by GetviewListaMarcas. It is cleared when that
+        /// window closes.
         /// </summary>
         private static OperationsFormListMarcasView viewListaMarcas;
         private int IdTipoEquipo;
@@ -109,9 +109,14 @@ namespace SyteZo.Views.Operations
             string llamadoDesdeModuloDigitacion, 
             PermissionModel _myPermission)
         {
-            // Only the first call builds the window. Later calls get the same instance and their
-            // type, caller and permission arguments are ignored.
-            viewListaMarcas = viewListaMarcas ?? new OperationsFormListMarcasView(_idTipoEquipo, llamadoDesdeModuloDigitacion, _myPermission);
+            // Only a call with no open window builds the window. Later calls while it is open get the
+            // same instance and their type, caller and permission arguments are ignored.
+            if (viewListaMarcas == null)
+            {
+                OperationsFormListMarcasView nuevaVista = new OperationsFormListMarcasView(_idTipoEquipo, llamadoDesdeModuloDigitacion, _myPermission);
+                nuevaVista.Closed += (s, e) => { if (ReferenceEquals(viewListaMarcas, nuevaVista)) viewListaMarcas = null; };
+                viewListaMarcas = nuevaVista;
+            }
             return viewListaMarcas;
         }
 
