@@ -20,6 +20,7 @@ namespace SyteZo.Views.Operations
         private string PermissionRegistrar, PermissionEditar, PermissionEliminar;
         private readonly BackgroundWorker worker = new BackgroundWorker();
         private Boolean StateList;
+        private Boolean ListarPendiente;
         private IOperationsModeloRepository myRepository;
         private ObservableCollection<OperationsModeloModel> _listar;
         [DllImport("user32.dll")] public static extern IntPtr SendMessage(IntPtr hWnd, int wMsg, int wParam, int lParam);
@@ -142,7 +143,7 @@ namespace SyteZo.Views.Operations
         private void txtSearch_Keyup(object sender, KeyEventArgs e)
         {
             // Relists on every key release. A request made while a listing is still running is
-            // dropped, so the grid can reflect an earlier search text.
+            // kept and run once that listing completes.
             Listar();
         }
         private void btnUpdate_Click(object sender, RoutedEventArgs e)
@@ -174,6 +175,8 @@ namespace SyteZo.Views.Operations
             {
                 if (!worker.IsBusy)
                     worker.RunWorkerAsync();
+                else
+                    ListarPendiente = true;
             }
         }
         private void worker_DoWork(object sender, DoWorkEventArgs e)
@@ -201,6 +204,12 @@ namespace SyteZo.Views.Operations
         }
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (ListarPendiente)
+            {
+                ListarPendiente = false;
+                Listar();
+                return;
+            }
             panelLoading.Visibility = System.Windows.Visibility.Collapsed;
             // Runs on the UI thread. There are three outcomes: rows, an empty result, or a failed
             // query.
