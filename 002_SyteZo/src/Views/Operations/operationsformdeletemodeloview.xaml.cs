@@ -156,11 +156,16 @@ namespace SyteZo.Views.Operations
 
                     // Validar Si existe el Registro en la Data Model
                     var ValidateModeloDetalle = myRepository.ValidateModeloDetalle(IdRegistro);
-                    // The code treats true as meaning detail rows exist. With none, nothing is
-                    // deleted and the screen reports that no data was found.
+                    // The code treats true as meaning detail rows exist. With none, only the
+                    // modelo row is deleted.
                     if (!ValidateModeloDetalle)
                     {
-                        StateDelete = false;
+                        // Eliminar los datos Registrados en la tabla Modelo
+                        myRepository.Delete(IdRegistro);
+                        if (!myRepository.ValidateDelete(IdRegistro))
+                        {
+                            StateDelete = true;
+                        }
                     }
                     else if (ValidateModeloDetalle)
                     {
