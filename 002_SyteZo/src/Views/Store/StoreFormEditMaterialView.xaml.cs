@@ -50,6 +50,7 @@ namespace SyteZo.Views.Store
             {
                 MessageBox.Show("No se recibió el ID del material. Intente nuevamente.");
                 btnCancelar_Click(null!, null!);
+                return;
             }
 
             IdMaterial = _materialId;
