@@ -349,7 +349,7 @@ namespace SyteZo.Views.Store
                 if (dialog.ShowDialog().GetValueOrDefault())
                 {
                     string filePath = dialog.FileName;
-                    string extension = Path.GetExtension(filePath);
+                    string extension = Path.GetExtension(filePath).ToLowerInvariant();
                     // The dialog filter does not stop other names being typed. Any other extension
                     // returns here without a message.
                     if (extension != ".xls" && extension != ".xlsx" && extension != ".xlsm")
