@@ -67,8 +67,8 @@ namespace SyteZo.Views.Store
 
             // The default range is yesterday to today. It uses the same dd/MM/yyyy pattern that
             // the search parses.
-            txtFechaDesde.Text = DateTime.Today.AddDays(-1).ToString("dd/MM/yyyy");
-            txtFechaHasta.Text = DateTime.Today.ToString("dd/MM/yyyy");
+            txtFechaDesde.Text = DateTime.Today.AddDays(-1).ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+            txtFechaHasta.Text = DateTime.Today.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
 
             // The technician list must load before the first search, because the search reads
             // comboTecnico. With nothing selected, PersonalId becomes -1.
