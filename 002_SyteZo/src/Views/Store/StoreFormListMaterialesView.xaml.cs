@@ -22,7 +22,7 @@ namespace SyteZo.Views.Store
         public static extern IntPtr SendMessage(IntPtr hWnd, int wMsg, int wParam, int lParam);
 
         /// <summary>
-        /// True only when the last load returned at least one row; the completion handler uses it
+        /// True only when the last load returned a list; the completion handler uses it
         /// to choose between the grid and the notice panel.
         /// </summary>
         private bool StateList;
@@ -251,9 +251,9 @@ namespace SyteZo.Views.Store
                     }
 
                     _listar = myRepository.GetByAllMaterial(filtro);
-                    // An empty result leaves StateList false, so the completion handler shows the
-                    // error notice.
-                    if (_listar.Count > 0) { StateList = true; }
+                    // An empty result still sets StateList, so the completion handler shows the
+                    // no-data notice.
+                    if (_listar != null) { StateList = true; }
 
                 }
                 catch (Exception ex)
