@@ -28,6 +28,7 @@ namespace SyteZo.Views.Store
         int IdProyecto;
         IStoreMaterialSerieRepository myRepository;
         System.Collections.ObjectModel.ObservableCollection<StoreMaterialSerieModel> _listar;
+        private int _listarVersion;
         private _MainModalView _viewModal = null;
         private string PermissionRegistrar;
         private string PermissionEditar;
@@ -165,6 +166,7 @@ namespace SyteZo.Views.Store
 
         private async Task ListarAsync()
         {
+            var version = ++_listarVersion;
             SetLoadingView();
 
             try
@@ -173,7 +175,10 @@ namespace SyteZo.Views.Store
                 // repository call goes to the thread pool.
                 var filtro = BuildFilter();
 
-                _listar = await Task.Run(() => myRepository.GetByAll(filtro));
+                var resultado = await Task.Run(() => myRepository.GetByAll(filtro));
+                // Only the most recent load updates the grid.
+                if (version != _listarVersion) return;
+                _listar = resultado;
                 // A null result and an empty result both show the "no data" view.
                 if (_listar != null && _listar.Count > 0)
                 {
@@ -193,6 +198,7 @@ namespace SyteZo.Views.Store
             {
                 // Any failure, including one from the repository thread, shows its message in the
                 // error view.
+                if (version != _listarVersion) return;
                 SetErrorView(ex.Message);
             }
         }
