@@ -54,8 +54,8 @@ namespace SyteZo.Views.Store
             PermissionEditar = myPermission.PermissionEditar;
             PermissionEliminar = myPermission.PermissionEliminar;
             /*******CARGAR FECHAS DE LOS PICKERDATA************/
-            txtFechaDesde.Text = DateTime.Today.AddDays(-1).ToString("dd/MM/yyyy");
-            txtFechaHasta.Text = DateTime.Today.ToString("dd/MM/yyyy");
+            txtFechaDesde.Text = DateTime.Today.AddDays(-1).ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+            txtFechaHasta.Text = DateTime.Today.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
             /*******CARGAR COMBOS************/
             comboMovimiento.Items.Add("Todos");
             comboMovimiento.Items.Add("Ingreso");
@@ -141,7 +141,7 @@ namespace SyteZo.Views.Store
                 Console.WriteLine("parametros.MaterialId " + parametros.MaterialId.ToString());
             }
             /**MOVIMIENTO**/
-            if (comboMovimiento.SelectedIndex != 1)
+            if (comboMovimiento.SelectedIndex != 0)
             {
                 parametros.TipoMovimiento = comboMovimiento.SelectedItem.ToString();
                 Console.WriteLine(parametros.TipoMovimiento);
@@ -234,8 +234,8 @@ namespace SyteZo.Views.Store
             {
                 (fechaHasta, fechaDesde) = (fechaDesde, fechaHasta);
             }
-            parametros.FechaDesde = fechaDesde.ToString();
-            parametros.FechaHasta = fechaHasta.ToString();
+            parametros.FechaDesde = fechaDesde.ToString("yyyy-MM-dd");
+            parametros.FechaHasta = fechaHasta.ToString("yyyy-MM-dd");
 
             parametros.ProyectoId = IdProyecto;
             Listar();
@@ -341,7 +341,7 @@ namespace SyteZo.Views.Store
             // reported by btnSearch_Click.
             if (!DateTime.TryParseExact(txtFechaHasta.Text, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime fechaHasta))
             {
-                txtFechaHasta.Text = DateTime.Today.ToString("dd/MM/yyyy");
+                txtFechaHasta.Text = DateTime.Today.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
             }
         }
         private void comboMovimiento_Change(object sender, SelectionChangedEventArgs e)
