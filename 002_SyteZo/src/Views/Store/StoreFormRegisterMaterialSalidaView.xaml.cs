@@ -1303,7 +1303,7 @@ namespace SyteZo.Views.Store
                 if ((m.Length == 2) && (d.Length == 2) && (a.Length == 4) && (a.StartsWith("20")))
                 {
                     DateTime hoy = DateTime.Today;
-                    DateTime fecha = DateTime.Parse(d + "/" + m + "/" + a);
+                    DateTime fecha = DateTime.ParseExact(d + "/" + m + "/" + a, "dd/MM/yyyy", CultureInfo.InvariantCulture);
 
                     TimeSpan diferencia = hoy - fecha;
                     if (diferencia.TotalDays > 0)
