@@ -26,6 +26,7 @@ namespace SyteZo.Views.Store
         /// to choose between the grid and the notice panel.
         /// </summary>
         private bool StateList;
+        private bool ListarPendiente;
         private _MainModalView _viewModal = null;
         private MainModel myParametros = new MainModel();
         private PermissionModel myPermission = new PermissionModel();
@@ -38,7 +39,7 @@ namespace SyteZo.Views.Store
 
         /// <summary>
         /// A single worker serves every load; Listar starts it only when it is idle, so input that
-        /// arrives during a load does not start a second one.
+        /// arrives during a load starts one more load when it ends.
         /// </summary>
         private readonly BackgroundWorker worker = new BackgroundWorker();
 
@@ -213,6 +214,10 @@ namespace SyteZo.Views.Store
             {
                 worker.RunWorkerAsync();
             }
+            else
+            {
+                ListarPendiente = true;
+            }
         }
 
         private void worker_DoWork(object sender, DoWorkEventArgs e)
@@ -267,6 +272,12 @@ namespace SyteZo.Views.Store
 
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (ListarPendiente)
+            {
+                ListarPendiente = false;
+                Listar();
+                return;
+            }
             panelLoading.Visibility = Visibility.Collapsed;
             if (StateList)
             {
