@@ -19,6 +19,7 @@ namespace SyteZo.Views.Store
         private int IdCliente; private int IdProyecto; private int IdUser; private int IdAcna; private int IdModal;
         private _MainModalView _viewModal = null;
         private bool StateList;
+        private bool ListarPendiente;
         private string PermissionRegistrar, PermissionEditar, PermissionEliminar;
         [DllImport("user32.dll")] public static extern IntPtr SendMessage(IntPtr hWnd, int wMsg, int wParam, int lParam);
         private PermissionModel myPermission= new PermissionModel();
@@ -96,8 +97,8 @@ namespace SyteZo.Views.Store
         }
         private void txtSearch_Keyup(object sender, KeyEventArgs e)
         {
-            // Every key release reloads the list. While a load is running the request is dropped,
-            // so the grid can reflect an earlier search text.
+            // Every key release reloads the list. While a load is running the request is queued,
+            // so one more load runs after it with the current search text.
             Listar();
         }
 
@@ -121,6 +122,7 @@ namespace SyteZo.Views.Store
 
             if (worker == null) { System.ComponentModel.BackgroundWorker newWorker = new System.ComponentModel.BackgroundWorker(); newWorker.DoWork += worker_DoWork;newWorker.RunWorkerAsync(); }
             else if (!worker.IsBusy) { worker.RunWorkerAsync(); }
+            else { ListarPendiente = true; }
         }
 
         private void worker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
@@ -151,6 +153,7 @@ namespace SyteZo.Views.Store
         }
         private void worker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
+            if (ListarPendiente) { ListarPendiente = false; Listar(); return; }
             panelLoading.Visibility = Visibility.Hidden;
             if (StateList)
             {
