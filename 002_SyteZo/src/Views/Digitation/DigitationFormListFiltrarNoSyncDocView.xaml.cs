@@ -30,6 +30,7 @@ namespace SyteZo.Views.Digitation
         /// </summary>
         private int IdAcna = 0;
         private bool StateList = false;
+        private bool ListarPendiente = false;
 
         private string PermissionRegistrar = null;
         private string PermissionEditar = null;
@@ -111,7 +112,7 @@ namespace SyteZo.Views.Digitation
         private void txtSearch_Keyup(object sender, KeyEventArgs e)
         {
             // Every key release triggers a reload. While a date is empty, each key shows the
-            // empty-date message again, and while a load runs the key is ignored.
+            // empty-date message again, and while a load runs the key queues one more load.
             Listar();
         }
 
@@ -155,8 +156,12 @@ namespace SyteZo.Views.Digitation
             }
             else if (!worker.IsBusy)
             {
-                // A request made while a load is running is ignored, not queued.
+                // A request made while a load is running is queued and runs when that load ends.
                 worker.RunWorkerAsync();
+            }
+            else
+            {
+                ListarPendiente = true;
             }
         }
 
@@ -196,6 +201,12 @@ namespace SyteZo.Views.Digitation
         //CALLBACK QUE INDICA DE LA OPERACION FINALIZO  
         void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (ListarPendiente && sender == worker)
+            {
+                ListarPendiente = false;
+                worker.RunWorkerAsync();
+                return;
+            }
             //DETENIENDO LOADING OOPERACION FINALIZO
             panelLoading.Visibility = Visibility.Hidden;
             // There are three outcomes: rows, an empty result with the "Sin Datos!" panel, or the
