@@ -24,6 +24,7 @@ namespace SyteZo.Views.Digitation
 
         private int IdAcna;
         private Boolean StateList;
+        private Boolean ListarPendiente;
         private String PermissionRegistrar;
         private String PermissionEditar;
         private String PermissionEliminar;
@@ -157,9 +158,13 @@ namespace SyteZo.Views.Digitation
             }
             else if (!worker.IsBusy)
             {
-                // A request made while a load runs is dropped; that load's completion handler
-                // still replaces the loading panel.
+                // A request made while a load runs is queued; that load's completion handler
+                // then starts one more load instead of replacing the loading panel.
                 worker.RunWorkerAsync();
+            }
+            else
+            {
+                ListarPendiente = true;
             }
             
         }
@@ -198,6 +203,12 @@ namespace SyteZo.Views.Digitation
 
         void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (ListarPendiente && sender == worker)
+            {
+                ListarPendiente = false;
+                worker.RunWorkerAsync();
+                return;
+            }
 
             panelLoading.Visibility = Visibility.Collapsed;
 
