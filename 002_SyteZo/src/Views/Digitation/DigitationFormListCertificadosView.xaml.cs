@@ -27,6 +27,7 @@ namespace SyteZo.Views.Digitation
         private int IdCliente;
         private string IdAnio;
         private Boolean StateList;
+        private Boolean ListarPendiente;
         private String PermissionRegistrar;
         private String PermissionEditar;
         private string PermissionEliminar;
@@ -212,9 +213,13 @@ namespace SyteZo.Views.Digitation
             }
             else if (!worker.IsBusy)
             {
-                // A request made while a load runs is dropped; that load's completion handler
-                // still replaces the loading panel.
+                // A request made while a load runs is queued; that load's completion handler
+                // then runs it instead of replacing the loading panel.
                 worker.RunWorkerAsync();
+            }
+            else
+            {
+                ListarPendiente = true;
             }
         }
 
@@ -260,6 +265,12 @@ namespace SyteZo.Views.Digitation
 
         void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (ListarPendiente)
+            {
+                ListarPendiente = false;
+                Listar();
+                return;
+            }
 
             panelLoading.Visibility = Visibility.Collapsed;
 
