@@ -35,6 +35,7 @@ namespace SyteZo.Views.Operations
         private PermissionModel myPermission = new PermissionModel();
 
         private bool StateList;
+        private bool ListarPendiente;
 
         private IOperationsMarcaRepository myRepository;
         ObservableCollection<OperationsMarcaModel> _listar;
@@ -244,12 +245,15 @@ namespace SyteZo.Views.Operations
             }
             else
             {
-                // While a load is running, a further call only resets the panels. The running
-                // load's completion then repaints them, so key presses typed meanwhile are not
-                // searched again.
+                // While a load is running, a further call resets the panels and marks a reload.
+                // The running load's completion then starts it with the current search text.
                 if (!worker.IsBusy)
                 {
                     this.worker.RunWorkerAsync();
+                }
+                else
+                {
+                    ListarPendiente = true;
                 }
             }
         }
@@ -284,6 +288,13 @@ namespace SyteZo.Views.Operations
         /// </summary>
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (ListarPendiente)
+            {
+                ListarPendiente = false;
+                Listar();
+                return;
+            }
+
             panelLoading.Visibility = Visibility.Collapsed;
 
             if (StateList)
