@@ -18,6 +18,7 @@ namespace SyteZo.Views
     {
         private int IdPermission;
         private bool StateList;
+        private bool ListarPendiente;
         private string ErrorMessage;
         private MainView _viewModal = null;
         private int IdModulo = 1;
@@ -366,6 +367,10 @@ namespace SyteZo.Views
             {
                 worker.RunWorkerAsync();
             }
+            else
+            {
+                ListarPendiente = true;
+            }
 
         }
         private void worker_DoWork(object sender, DoWorkEventArgs e)
@@ -408,6 +413,12 @@ namespace SyteZo.Views
         /// </summary>
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (ListarPendiente)
+            {
+                ListarPendiente = false;
+                Listar();
+                return;
+            }
             panelLoading.Visibility = Visibility.Hidden;
 
             if (e.Cancelled)
