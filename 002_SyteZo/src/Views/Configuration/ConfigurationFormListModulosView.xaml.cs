@@ -19,6 +19,7 @@ namespace SyteZo.Views.Configuration
 
         private int IdRegistro;
         private Boolean StateList;
+        private Boolean ListarPendiente;
         private IConfigurationModulosRepository myRepository;
 
         private readonly BackgroundWorker worker = new BackgroundWorker();
@@ -103,8 +104,7 @@ namespace SyteZo.Views.Configuration
 
         /// <summary>
         /// Every key release starts a new load. A key pressed while a load is still running is
-        /// ignored, so the grid reflects the search text at the time the last accepted load
-        /// started.
+        /// queued, so one more load runs after it and the grid reflects the current search text.
         /// </summary>
         private void txtSearch_Keyup(object sender, KeyEventArgs e)
         {
@@ -136,6 +136,10 @@ namespace SyteZo.Views.Configuration
             {
                 worker.RunWorkerAsync();
             }
+            else
+            {
+                ListarPendiente = true;
+            }
         }
 
         void worker_DoWork(object sender, DoWorkEventArgs e)
@@ -164,6 +168,12 @@ namespace SyteZo.Views.Configuration
 
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (ListarPendiente)
+            {
+                ListarPendiente = false;
+                Listar();
+                return;
+            }
             panelLoading.Visibility = Visibility.Collapsed;
             if (StateList)
             {
