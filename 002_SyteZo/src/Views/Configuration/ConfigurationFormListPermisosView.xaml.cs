@@ -16,6 +16,7 @@ namespace SyteZo.Views.Configuration
         public static extern IntPtr SendMessage(IntPtr hWnd, int wMsg, int wParam, int lParam);
 
         private bool StateList;
+        private bool ListarPendiente;
 
         private _MainModalView _viewModal = null;
         private IConfigurationPermisosRepository myRepository;
@@ -111,7 +112,7 @@ namespace SyteZo.Views.Configuration
         private void txtSearch_Keyup(object sender, KeyEventArgs e)
         {
             // Every key release queries again. A request made while a fetch is still running is
-            // dropped, not queued.
+            // queued and runs when that fetch ends.
             Listar();
         }
 
@@ -147,6 +148,10 @@ namespace SyteZo.Views.Configuration
                 {
                     worker.RunWorkerAsync();
                 }
+                else
+                {
+                    ListarPendiente = true;
+                }
             }
         }
 
@@ -179,6 +184,13 @@ namespace SyteZo.Views.Configuration
 
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (ListarPendiente)
+            {
+                ListarPendiente = false;
+                Listar();
+                return;
+            }
+
             panelLoading.Visibility = Visibility.Collapsed;
 
             if (StateList)
