@@ -19,6 +19,7 @@ namespace SyteZo.Views.Configuration
     public partial class ConfigurationFormListUsuarioEntornoPermisosView : Window
     {
         private bool StateList;
+        private bool ListarPendiente;
         private int IdRegistro;
         private IConfigurationHomeRepository myRepository;
         private readonly System.ComponentModel.BackgroundWorker worker = new System.ComponentModel.BackgroundWorker();
@@ -107,8 +108,8 @@ namespace SyteZo.Views.Configuration
             }
         }
         /// <summary>
-        /// Every key release reloads; while a load is still running the panels are reset but no
-        /// second query starts.
+        /// Every key release reloads; while a load is still running the panels are reset and one
+        /// more query starts when that load ends.
         /// </summary>
         private void txtSearch_Keyup(object sender, KeyEventArgs e)
         {
@@ -140,6 +141,10 @@ namespace SyteZo.Views.Configuration
             {
                 worker.RunWorkerAsync();
             }
+            else
+            {
+                ListarPendiente = true;
+            }
         }
         private void worker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
@@ -166,6 +171,12 @@ namespace SyteZo.Views.Configuration
         }
         private void worker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
+            if (ListarPendiente)
+            {
+                ListarPendiente = false;
+                Listar();
+                return;
+            }
             panelLoading.Visibility = Visibility.Hidden;
 
             if (StateList)
