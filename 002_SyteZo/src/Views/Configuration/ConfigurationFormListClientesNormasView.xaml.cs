@@ -20,6 +20,7 @@ namespace SyteZo.Views.Configuration
 
         private int IdRegistro;
         private bool StateList;
+        private bool ListarPendiente;
 
         private IConfigurationClientesNormasRepository myRepository;
         ObservableCollection<ConfigurationClientesNormasModel> _listar;
@@ -115,6 +116,10 @@ namespace SyteZo.Views.Configuration
             {
                 worker.RunWorkerAsync();
             }
+            else
+            {
+                ListarPendiente = true;
+            }
         }
 
         private void worker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
@@ -151,6 +156,13 @@ namespace SyteZo.Views.Configuration
 
         private void worker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
+            if (ListarPendiente)
+            {
+                ListarPendiente = false;
+                Listar();
+                return;
+            }
+
             panelLoading.Visibility = Visibility.Collapsed;
 
             // A successful load with zero rows shows the empty message, not the error panel.
