@@ -18,6 +18,7 @@ namespace SyteZo.Views.Configuration
     public partial class ConfigurationFormListClientesView : Window
     {
         private bool StateList;
+        private bool ListarPendiente;
         private IConfigurationClientesRepository myRepository;
         private readonly System.ComponentModel.BackgroundWorker worker = new System.ComponentModel.BackgroundWorker();
         private ObservableCollection<ConfigurationClientesModel> _listar;
@@ -107,8 +108,8 @@ namespace SyteZo.Views.Configuration
             }
         }
         /// <summary>
-        /// Reloads on every key release; if a load is running the new text is not queried until
-        /// another key or Actualizar.
+        /// Reloads on every key release; if a load is running the new text is queried as soon as
+        /// that load ends.
         /// </summary>
         private void txtSearch_Keyup(object sender, KeyEventArgs e)
         {
@@ -139,6 +140,10 @@ namespace SyteZo.Views.Configuration
             {
                 worker.RunWorkerAsync();
             }
+            else
+            {
+                ListarPendiente = true;
+            }
         }
 
         private void worker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
@@ -165,6 +170,12 @@ namespace SyteZo.Views.Configuration
         }
         private void worker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
+            if (ListarPendiente)
+            {
+                ListarPendiente = false;
+                Listar();
+                return;
+            }
             panelLoading.Visibility = Visibility.Hidden;
 
             if (StateList)
