@@ -138,9 +138,9 @@ namespace WelmeZo
                             destinationPath = Path.GetFullPath(destinationPath);
 
                             // Rejects entries whose resolved path lands outside the extraction
-                            // root, such as names containing "..\". Line 114 adds the trailing
-                            // separator so that a sibling folder like "WelmeZoTemp2" cannot pass
-                            // this prefix test.
+                            // root, such as names containing "..\". The trailing separator added
+                            // to extractRoot above keeps a sibling folder like "WelmeZoTemp2"
+                            // from passing this prefix test.
                             if (!destinationPath.StartsWith(extractRoot, StringComparison.OrdinalIgnoreCase))
                                 throw new IOException($"La entrada queda fuera de la carpeta de extracción: {entry.FullName}");
 
@@ -206,7 +206,7 @@ namespace WelmeZo
                 File.WriteAllText(logFile, "Iniciando copia de archivos...\n");
 
                 // Lists every file under the source tree. Each returned path begins with
-                // sourcePath, and line 200 relies on that.
+                // sourcePath, and the relative path below relies on that.
                 var files = Directory.GetFiles(sourcePath, "*", SearchOption.AllDirectories);
                 int totalFiles = files.Length;
                 int processedFiles = 0;
