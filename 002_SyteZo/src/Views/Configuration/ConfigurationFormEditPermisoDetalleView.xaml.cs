@@ -77,7 +77,7 @@ namespace SyteZo.Views.Configuration
         {
             var helper = new System.Windows.Interop.WindowInteropHelper(this);
 
-            SendMessage(helper.Handle, 161, 2, 0);
+            SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
 
         private void Window_KeyDown(object sender, KeyEventArgs e)

@@ -91,7 +91,7 @@ namespace SyteZo.Views.Configuration
 
             // The window handle exists by now because the window is already shown when its control
             // bar can be pressed.
-            SendMessage(helper.Handle, 161, 2, 0);
+            SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
 
         private void Window_KeyDown(object sender, KeyEventArgs e)

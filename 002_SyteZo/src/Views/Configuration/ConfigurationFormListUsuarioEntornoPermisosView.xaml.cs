@@ -64,7 +64,7 @@ namespace SyteZo.Views.Configuration
             WindowInteropHelper helper = new WindowInteropHelper(this);
             // The XAML attaches this to the whole window's MouseLeftButtonDown, so a left press
             // anywhere not handled by a control sends this message for this window's handle.
-            SendMessage(helper.Handle, 161, 2, 0);
+            SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
         private void Window_KeyDown(object sender, KeyEventArgs e)
         {

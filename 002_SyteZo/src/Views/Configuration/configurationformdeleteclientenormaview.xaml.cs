@@ -58,7 +58,7 @@ namespace SyteZo.Views.Configuration
         private void pnlControlerBar_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             System.Windows.Interop.WindowInteropHelper move = new System.Windows.Interop.WindowInteropHelper(this);
-            SendMessage(move.Handle, 0xA1, 0x2, 0);
+            SendMessage(move.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
         #endregion
 

@@ -74,7 +74,7 @@ namespace SyteZo.Views.Digitation
         /// (WindowStyle None) moves it like a title bar.
         /// </summary>
         private void pnlControlerBar_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
-        { var helper = new System.Windows.Interop.WindowInteropHelper(this); SendMessage(helper.Handle, 0xA1, 0x2, 0); }
+        { var helper = new System.Windows.Interop.WindowInteropHelper(this); SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0); }
 
         private void Window_KeyDown(object sender, KeyEventArgs e)
         {

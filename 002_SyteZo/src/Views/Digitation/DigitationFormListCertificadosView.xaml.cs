@@ -85,7 +85,7 @@ namespace SyteZo.Views.Digitation
         private void pnlControlerBar_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             var helper = new WindowInteropHelper(this);
-            SendMessage(helper.Handle, 161, 2, 0);
+            SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
 
         private void listarInspector()

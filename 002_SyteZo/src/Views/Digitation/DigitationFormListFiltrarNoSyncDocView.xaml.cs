@@ -84,7 +84,7 @@ namespace SyteZo.Views.Digitation
             WindowInteropHelper helper = new WindowInteropHelper(this);
             // Hands the mouse press to Windows as a caption drag, so the borderless window moves
             // with the mouse.
-            SendMessage(helper.Handle, 0xA1, 0x2, 0);
+            SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
 
         #endregion

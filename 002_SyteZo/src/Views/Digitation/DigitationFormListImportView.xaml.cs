@@ -98,7 +98,7 @@ namespace SyteZo.Views.Digitation
             WindowInteropHelper helper = new WindowInteropHelper(this);
             // The handler is attached to the whole window in XAML, so this runs for a left press
             // anywhere on it.
-            SendMessage(helper.Handle, 161, 2, 0);
+            SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
         //evento para cerrar la ventana
         private void Window_KeyDown(object sender, KeyEventArgs e)

@@ -24,7 +24,7 @@ namespace SyteZo.Views.Digitation
         {
             WindowInteropHelper helper = new WindowInteropHelper(this);
             // WM_NCLBUTTONDOWN on the caption area drags the borderless window
-            SendMessage(helper.Handle, 161, 2, 0);
+            SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
 
         private void Window_KeyDown(object sender, KeyEventArgs e)

@@ -99,7 +99,7 @@ namespace SyteZo.Views.Digitation
             WindowInteropHelper helper = new WindowInteropHelper(this);
             // WindowStyle is None, so there is no title bar. Sending this message on the window's
             // own handle lets Windows drag the window while the button is held.
-            SendMessage(helper.Handle, 161, 2, 0);
+            SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
         //Metodo para mover la ventana-Fin
 

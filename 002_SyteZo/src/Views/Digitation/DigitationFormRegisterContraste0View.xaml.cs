@@ -70,7 +70,7 @@ namespace SyteZo.Views.Digitation
         {
             WindowInteropHelper helper = new WindowInteropHelper(this);
             // Without a title bar, this message on the window handle lets Windows drag the window.
-            SendMessage(helper.Handle, 161, 2, 0);
+            SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
         //Metodo para mover la ventana-Fin
 

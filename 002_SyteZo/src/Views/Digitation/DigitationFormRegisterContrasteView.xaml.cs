@@ -118,7 +118,7 @@ namespace SyteZo.Views.Digitation
             // The handle is non-zero here because mouse input only reaches a window that has
             // already been shown.
             WindowInteropHelper helper = new WindowInteropHelper(this);
-            SendMessage(helper.Handle, 161, 2, 0);
+            SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
     }
 }

@@ -127,7 +127,7 @@ namespace SyteZo.Views.Digitation
             WindowInteropHelper objWindows = new WindowInteropHelper(this);
             // Passes the mouse press to the native window procedure through user32. The window is
             // borderless (WindowStyle None), so it has no system title bar of its own.
-            SendMessage(objWindows.Handle, 161, 2, 0);
+            SendMessage(objWindows.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
         private void ConfigureUI()
         {

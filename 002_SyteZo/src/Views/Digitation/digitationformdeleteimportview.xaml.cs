@@ -67,7 +67,7 @@ namespace SyteZo.Views.Digitation
             System.Windows.Interop.WindowInteropHelper move = new System.Windows.Interop.WindowInteropHelper(this);
             // 0xA1 is WM_NCLBUTTONDOWN and 0x2 is HTCAPTION. Windows treats the press as a
             // title-bar drag, so this borderless window can be moved.
-            SendMessage(move.Handle, 0xA1, 0x2, 0);
+            SendMessage(move.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
         #endregion
 

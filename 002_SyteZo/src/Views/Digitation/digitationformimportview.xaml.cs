@@ -97,7 +97,7 @@ namespace SyteZo.Views.Digitation
             WindowInteropHelper helper = new WindowInteropHelper(this);
             // The window has no standard frame (WindowStyle None). This handler is wired on the
             // whole window, so it runs for left presses that no child control handles.
-            SendMessage(helper.Handle, 161, 2, 0);
+            SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
 
 

@@ -169,7 +169,7 @@ namespace SyteZo.Views.Operations
         {
             IntPtr handle = new WindowInteropHelper(this).Handle;
             // Sends the caption-click message described at the SendMessage declaration.
-            SendMessage(handle, 0xA1, 0x2, 0);
+            SendMessage(handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
         #endregion
 

@@ -96,7 +96,7 @@ namespace SyteZo.Views.Operations
         private void pnlControlerBar_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             IntPtr handle = new WindowInteropHelper(this).Handle;
-            SendMessage(handle, 0xA1, 0x2, 0);
+            SendMessage(handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
         #endregion
 

@@ -68,7 +68,7 @@ namespace SyteZo.Views.Operations
             var helper = new System.Windows.Interop.WindowInteropHelper(this);
             // 0xA1 with 0x2 is WM_NCLBUTTONDOWN on HTCAPTION: Windows treats the press as a grab
             // of the title bar and drags the window.
-            SendMessage(helper.Handle, 0xA1, 0x2, 0);
+            SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
         private void Window_KeyDown(object sender, KeyEventArgs e)
         {

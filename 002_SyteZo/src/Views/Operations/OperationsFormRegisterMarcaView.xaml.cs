@@ -67,7 +67,7 @@ namespace SyteZo.Views.Operations
             var helper = new System.Windows.Interop.WindowInteropHelper(this);
             // Starts a native title-bar drag so the window can be moved by pressing anywhere on
             // it.
-            SendMessage(helper.Handle, 0xA1, 0x2, 0);
+            SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
         private void Window_KeyDown(object sender, KeyEventArgs e)
         {

@@ -88,7 +88,7 @@ namespace SyteZo.Views.Operations
             System.Windows.Interop.WindowInteropHelper helper = new System.Windows.Interop.WindowInteropHelper(this);
             // 0xA1 is WM_NCLBUTTONDOWN and 2 is HTCAPTION, so Windows treats the press as a
             // title-bar grab and moves the window.
-            SendMessage(helper.Handle, 0X0A1, 2, 0);
+            SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
 
         private void Window_KeyDown(object sender, KeyEventArgs e)

@@ -53,7 +53,7 @@ namespace SyteZo.Views.Personal
             panelMessage.Visibility = Visibility.Hidden;
         }
 
-        private void pnlControlerBar_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { System.Windows.Interop.WindowInteropHelper helper = new System.Windows.Interop.WindowInteropHelper(this); SendMessage(helper.Handle, 161, 2, 0); }
+        private void pnlControlerBar_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { System.Windows.Interop.WindowInteropHelper helper = new System.Windows.Interop.WindowInteropHelper(this); SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0); }
         private void Window_KeyDown(object sender, KeyEventArgs e) {if (e.Key == Key.Escape) {btnCancelar_Click(null, null);}}
         private void btnCancelar_Click(object sender, RoutedEventArgs e)
         {

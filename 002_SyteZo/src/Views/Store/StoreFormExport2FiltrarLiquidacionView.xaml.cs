@@ -73,7 +73,7 @@ namespace SyteZo.Views.Store
             System.Windows.Interop.WindowInteropHelper helper = new System.Windows.Interop.WindowInteropHelper(this);
             // The window handle from WindowInteropHelper is taken on each press. The XAML wires
             // this handler to the whole window.
-            SendMessage(helper.Handle, 161, 2, 0);
+            SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
 
         private void Window_KeyDown(object sender, KeyEventArgs e)

@@ -141,7 +141,7 @@ namespace SyteZo.Views.Store
             var helper = new WindowInteropHelper(this);
             // 0xA1 is WM_NCLBUTTONDOWN and 0x2 is HTCAPTION. Windows treats the press as a press
             // on a title bar, so this borderless window (WindowStyle None) can still be dragged.
-            SendMessage(helper.Handle, 0xA1, 0x2, 0);
+            SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
 
         /// <summary>

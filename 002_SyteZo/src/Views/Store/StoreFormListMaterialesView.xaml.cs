@@ -92,7 +92,7 @@ namespace SyteZo.Views.Store
             System.Windows.Interop.WindowInteropHelper helper = new System.Windows.Interop.WindowInteropHelper(this);
             // 0xA1 with 0x02 is the Win32 non-client button-down on the caption, so Windows runs
             // its normal window drag.
-            SendMessage(helper.Handle, 0xA1, 0x02, 0);
+            SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
         //listar las Categorias
         private void listarCategorias()

@@ -51,7 +51,7 @@ namespace SyteZo.Views.Store
             worker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
             Listar();
         }
-        private void pnlControlerBar_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { WindowInteropHelper helper = new WindowInteropHelper(this); SendMessage(helper.Handle, 161, 2, 0); }
+        private void pnlControlerBar_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) { WindowInteropHelper helper = new WindowInteropHelper(this); SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0); }
         private void Window_KeyDown(object sender, KeyEventArgs e) { if (e.Key == Key.Escape) { btnSalir_Click(null, null); } }
 
         #region Buttons

@@ -82,7 +82,7 @@ namespace SyteZo.Views.Store
             // The window has no system title bar (WindowStyle None), so this message hands the
             // press to the system to drag the window. The handler is on the whole window, so a
             // press anywhere that is not handled first starts a drag.
-            SendMessage(helper.Handle, 161, 2, 0);
+            SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
         private void Window_KeyDown(Object sender, KeyEventArgs e)
         {

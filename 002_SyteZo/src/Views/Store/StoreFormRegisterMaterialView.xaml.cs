@@ -97,7 +97,7 @@ namespace SyteZo.Views.Store
             WindowInteropHelper helper = new WindowInteropHelper(this);
             // Sends WM_NCLBUTTONDOWN with HTCAPTION, so Windows treats the click as a press on a
             // caption bar and moves the window with the mouse.
-            SendMessage(helper.Handle, 161, 2, 0);
+            SendMessage(helper.Handle, Util.Util.WM_NCLBUTTONDOWN, Util.Util.HT_CAPTION, 0);
         }
 
         private void Window_KeyDown(object sender, KeyEventArgs e)
