@@ -153,13 +153,13 @@ namespace SyteZo.Views.Store
         {
             if (registrosDataGrid.SelectedItem == null) return;
 
-            StoreMaterialModel myComision = registrosDataGrid.SelectedItem as StoreMaterialModel;
+            StoreMaterialModel myMaterial = registrosDataGrid.SelectedItem as StoreMaterialModel;
 
             // Only a row with a positive MaterialId opens the edit form; otherwise this window
             // stays open.
-            if (myComision.MaterialId > 0)
+            if (myMaterial.MaterialId > 0)
             {
-                int id = myComision.MaterialId;
+                int id = myMaterial.MaterialId;
 
                 var frm = new StoreFormEditMaterialView(id, myParametros, myPermission);
                 frm.Topmost = true;
