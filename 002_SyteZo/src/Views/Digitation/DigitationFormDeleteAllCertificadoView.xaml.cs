@@ -164,7 +164,7 @@ namespace SyteZo.Views.Digitation
         /// Handles one Desde–Hasta range. An empty Desde skips it, and an empty Hasta means the
         /// single number Desde. Each existing, unlinked number is deleted and counted.
         /// </summary>
-        private void createCertificate(string _desde, string _hasta)
+        private void deleteCertificate(string _desde, string _hasta)
         {
             try
             {
@@ -294,11 +294,11 @@ namespace SyteZo.Views.Digitation
                 {
                     // The five ranges run in order, and blank rows are skipped by the empty-Desde
                     // check.
-                    createCertificate(txtDesde.Text, txtHasta.Text);
-                    createCertificate(txtDesde2.Text, txtHasta2.Text);
-                    createCertificate(txtDesde3.Text, txtHasta3.Text);
-                    createCertificate(txtDesde4.Text, txtHasta4.Text);
-                    createCertificate(txtDesde5.Text, txtHasta5.Text);
+                    deleteCertificate(txtDesde.Text, txtHasta.Text);
+                    deleteCertificate(txtDesde2.Text, txtHasta2.Text);
+                    deleteCertificate(txtDesde3.Text, txtHasta3.Text);
+                    deleteCertificate(txtDesde4.Text, txtHasta4.Text);
+                    deleteCertificate(txtDesde5.Text, txtHasta5.Text);
                 }
                 else
                 {
