@@ -3,4 +3,4 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build SelviVia.sln -c Release
-bash 002_SyteZo/db/check.sh
+bash SyteZo/db/check.sh

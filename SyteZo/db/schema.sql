@@ -1,5 +1,5 @@
--- Esquema de la base de datos de SelviViaApp (002_SyteZo), MySQL 8 / MariaDB 10.11.
--- Tablas y columnas que usan las sentencias SQL de 002_SyteZo/src; los tipos siguen a los
+-- Esquema de la base de datos de SelviViaApp (SyteZo), MySQL 8 / MariaDB 10.11.
+-- Tablas y columnas que usan las sentencias SQL de SyteZo/src; los tipos siguen a los
 -- lectores del código: (int)reader["x"] pide INT, (double) pide DOUBLE, las fechas DATETIME/DATE.
 -- Al final, los datos iniciales mínimos: administrador, permisos y catálogos leídos por id fijo.
 

@@ -1,9 +1,9 @@
 #!/usr/bin/env bash
 # Carga schema.sql en un MariaDB local nuevo y comprueba con sqlcheck cada sentencia SQL
-# del código C# de 002_SyteZo/src. Se ejecuta desde la raíz del repositorio (como root):
-#   bash 002_SyteZo/db/check.sh
+# del código C# de SyteZo/src. Se ejecuta desde la raíz del repositorio (como root):
+#   bash SyteZo/db/check.sh
 # SHARED_DIR (por defecto ../shared) es la carpeta que contiene sqlcheck.
-# Base de datos, usuario y contraseña se leen de 002_SyteZo/src/App.config (cadena "SyteZo");
+# Base de datos, usuario y contraseña se leen de SyteZo/src/App.config (cadena "SyteZo");
 # la base se borra y se vuelve a crear en cada ejecución.
 set -euo pipefail
 
@@ -12,7 +12,7 @@ SHARED_DIR="${SHARED_DIR:-../shared}"
 export PATH="$PATH:/usr/sbin:/sbin"
 
 # Datos de conexión del programa
-conn=$(grep -o 'name="SyteZo" connectionString="[^"]*"' 002_SyteZo/src/App.config | sed 's/.*connectionString="//; s/"$//')
+conn=$(grep -o 'name="SyteZo" connectionString="[^"]*"' SyteZo/src/App.config | sed 's/.*connectionString="//; s/"$//')
 field() { printf '%s\n' "$conn" | tr ';' '\n' | sed -n "s/^$1=//Ip" | head -n1; }
 DB=$(field DATABASE)
 DB_USER=$(field UID)
@@ -53,9 +53,9 @@ GRANT ALL PRIVILEGES ON \`$DB\`.* TO '$DB_USER'@'localhost';
 GRANT ALL PRIVILEGES ON \`$DB\`.* TO '$DB_USER'@'127.0.0.1';
 SQL
 
-mariadb "$DB" < 002_SyteZo/db/schema.sql
+mariadb "$DB" < SyteZo/db/schema.sql
 
 # El usuario del programa entra por TCP, como lo hará SelviViaApp
 mariadb -h 127.0.0.1 -P 3306 -u "$DB_USER" -p"$DB_PASS" "$DB" -e 'SELECT 1' >/dev/null
 
-python3 "$SHARED_DIR/sqlcheck" 002_SyteZo/src "$DB"
+python3 "$SHARED_DIR/sqlcheck" SyteZo/src "$DB"
