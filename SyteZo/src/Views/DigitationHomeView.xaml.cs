@@ -123,10 +123,10 @@ namespace SyteZo.Views
             int myUserId = int.Parse(UserId.Text.ToString());
             int myAcnaId = int.Parse(MyAcnaId.Text.ToString());
             int myClienteId = int.Parse(MyClienteId.Text.ToString());
-            var winFormExport = new DigitationFormListCertificadosView(myUserId, myAcnaId, myClienteId, myPermission);
-            winFormExport.Topmost = true;
-            winFormExport.Topmost = false;
-            winFormExport.ShowDialog();
+            var winFormCertificados = new DigitationFormListCertificadosView(myUserId, myAcnaId, myClienteId, myPermission);
+            winFormCertificados.Topmost = true;
+            winFormCertificados.Topmost = false;
+            winFormCertificados.ShowDialog();
             btnUpDate_Click(null, null);
             txtSearch.Text = string.Empty;
             txtSearch.Focus();
@@ -192,10 +192,10 @@ namespace SyteZo.Views
                 {
                     if (_myModal.EstadoRealizado == "E")
                     {
-                        var winFormAsistente = new DigitationFormRegisterContrasteView(_myContraste, myPermission);
-                        winFormAsistente.Topmost = true;
-                        winFormAsistente.Topmost = false;
-                        winFormAsistente.ShowDialog();
+                        var winFormContraste = new DigitationFormRegisterContrasteView(_myContraste, myPermission);
+                        winFormContraste.Topmost = true;
+                        winFormContraste.Topmost = false;
+                        winFormContraste.ShowDialog();
                         btnUpDate_Click(null, null);
                         txtSearch.Text = string.Empty;
                         txtSearch.Focus();
@@ -206,11 +206,11 @@ namespace SyteZo.Views
                         // True opens NoEfectivo and false opens Contraste0.
                         if (_exist)
                         {
-                            var winFormAsistente1 = new DigitationFormRegisterContrasteNoEfectivoView(_myContraste, myPermission);
+                            var winFormContrasteNoEfectivo = new DigitationFormRegisterContrasteNoEfectivoView(_myContraste, myPermission);
                             // Topmost stays true here and in the two branches below, so these
                             // dialogs stay above other windows.
-                            winFormAsistente1.Topmost = true;
-                            winFormAsistente1.ShowDialog();
+                            winFormContrasteNoEfectivo.Topmost = true;
+                            winFormContrasteNoEfectivo.ShowDialog();
                             btnUpDate_Click(null, null);
                             txtSearch.Text = string.Empty;
                             txtSearch.Focus();
@@ -218,9 +218,9 @@ namespace SyteZo.Views
                         }
                         else
                         {
-                            var winFormAsistente2 = new DigitationFormRegisterContraste0View(_myContraste, myPermission);
-                            winFormAsistente2.Topmost = true;
-                            winFormAsistente2.ShowDialog();
+                            var winFormContraste0 = new DigitationFormRegisterContraste0View(_myContraste, myPermission);
+                            winFormContraste0.Topmost = true;
+                            winFormContraste0.ShowDialog();
                             btnUpDate_Click(null, null);
                             txtSearch.Text = string.Empty;
                             txtSearch.Focus();
@@ -229,9 +229,9 @@ namespace SyteZo.Views
                     }
                     else
                     {
-                        var winFormAsistente = new DigitationFormRegisterContrasteNoEfectivoView(_myContraste, myPermission);
-                        winFormAsistente.Topmost = true;
-                        winFormAsistente.ShowDialog();
+                        var winFormContrasteNoEfectivo = new DigitationFormRegisterContrasteNoEfectivoView(_myContraste, myPermission);
+                        winFormContrasteNoEfectivo.Topmost = true;
+                        winFormContrasteNoEfectivo.ShowDialog();
                         btnUpDate_Click(null, null);
                         txtSearch.Text = string.Empty;
                         txtSearch.Focus();
@@ -241,10 +241,10 @@ namespace SyteZo.Views
                 }
                 else
                 {
-                    var winFormAsistente = new DigitationFormRegisterContraste0View(_myContraste, myPermission);
-                    winFormAsistente.Topmost = true;
-                    winFormAsistente.Topmost = false;
-                    winFormAsistente.ShowDialog();
+                    var winFormContraste0 = new DigitationFormRegisterContraste0View(_myContraste, myPermission);
+                    winFormContraste0.Topmost = true;
+                    winFormContraste0.Topmost = false;
+                    winFormContraste0.ShowDialog();
                     btnUpDate_Click(null, null);
                     txtSearch.Text = string.Empty;
                     txtSearch.Focus();
@@ -460,10 +460,10 @@ namespace SyteZo.Views
             _viewModal = MainView.GetViewModal();
             _viewModal.Show();
             int myAcnaId = int.Parse(MyAcnaId.Text.ToString());
-            var winFormImport = new DigitationFormListFiltrarPendientesView(myAcnaId, myPermission);
-            winFormImport.Topmost = true;
-            winFormImport.Topmost = false;
-            winFormImport.ShowDialog();
+            var winFormPendientes = new DigitationFormListFiltrarPendientesView(myAcnaId, myPermission);
+            winFormPendientes.Topmost = true;
+            winFormPendientes.Topmost = false;
+            winFormPendientes.ShowDialog();
             btnUpDate_Click(null, null);
             txtSearch.Text = string.Empty;
             txtSearch.Focus();
@@ -474,10 +474,10 @@ namespace SyteZo.Views
             _viewModal = MainView.GetViewModal();
             _viewModal.Show();
             int myAcnaId = int.Parse(MyAcnaId.Text.ToString());
-            var winFormImport = new DigitationFormListFiltrarBorradoresView(myAcnaId, myPermission);
-            winFormImport.Topmost = true;
-            winFormImport.Topmost = false;
-            winFormImport.ShowDialog();
+            var winFormBorradores = new DigitationFormListFiltrarBorradoresView(myAcnaId, myPermission);
+            winFormBorradores.Topmost = true;
+            winFormBorradores.Topmost = false;
+            winFormBorradores.ShowDialog();
             btnUpDate_Click(null, null);
             txtSearch.Text = string.Empty;
             txtSearch.Focus();
@@ -523,10 +523,10 @@ namespace SyteZo.Views
             _viewModal = MainView.GetViewModal();
             _viewModal.Show();
             int myAcnaId = int.Parse(MyAcnaId.Text.ToString());
-            var winFormImport = new DigitationFormListFiltrarNoSyncDocView(myAcnaId, myPermission);
-            winFormImport.Topmost = true;
-            winFormImport.Topmost = false;
-            winFormImport.ShowDialog();
+            var winFormNoSyncDoc = new DigitationFormListFiltrarNoSyncDocView(myAcnaId, myPermission);
+            winFormNoSyncDoc.Topmost = true;
+            winFormNoSyncDoc.Topmost = false;
+            winFormNoSyncDoc.ShowDialog();
             btnUpDate_Click(null, null);
             txtSearch.Text = string.Empty;
             txtSearch.Focus();
