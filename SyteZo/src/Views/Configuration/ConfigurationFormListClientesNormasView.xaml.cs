@@ -250,11 +250,11 @@ namespace SyteZo.Views.Configuration
                 // The arguments go in the order (client id, Acna id) that the edit window's
                 // constructor expects. This window closes, and the edit window reopens the list on
                 // exit.
-                ConfigurationFormEditConfigurationCamposView deleteGestion = new ConfigurationFormEditConfigurationCamposView(IdRegistro,idAcna);
+                ConfigurationFormEditConfigurationCamposView editCampos = new ConfigurationFormEditConfigurationCamposView(IdRegistro,idAcna);
 
-                deleteGestion.Topmost = true;
-                deleteGestion.Topmost = false;
-                deleteGestion.Show();
+                editCampos.Topmost = true;
+                editCampos.Topmost = false;
+                editCampos.Show();
                 this.Close();
 
             }

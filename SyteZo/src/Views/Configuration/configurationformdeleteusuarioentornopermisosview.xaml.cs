@@ -78,10 +78,10 @@ namespace SyteZo.Views.Configuration
         {
             // Cancel, Escape and Finalizar all reopen the access list of IdUsuario. Toggling
             // Topmost brings it to the front without pinning it there.
-            ConfigurationFormListUsuarioEntornoPermisosView configurationClientesNormaView = new ConfigurationFormListUsuarioEntornoPermisosView(IdUsuario);
-            configurationClientesNormaView.Topmost = true;
-            configurationClientesNormaView.Topmost = false;
-            configurationClientesNormaView.Show();
+            ConfigurationFormListUsuarioEntornoPermisosView configurationUsuarioEntornoPermisosView = new ConfigurationFormListUsuarioEntornoPermisosView(IdUsuario);
+            configurationUsuarioEntornoPermisosView.Topmost = true;
+            configurationUsuarioEntornoPermisosView.Topmost = false;
+            configurationUsuarioEntornoPermisosView.Show();
             Close();
         }
         #endregion

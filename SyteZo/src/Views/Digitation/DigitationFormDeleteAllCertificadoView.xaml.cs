@@ -106,10 +106,10 @@ namespace SyteZo.Views.Digitation
             // This window closes, then the certificate list opens modally. Finalizar also uses
             // this handler.
             this.Close();
-            DigitationFormListCertificadosView formPerformed = new DigitationFormListCertificadosView(IdUser, IdAcna, IdCliente, myPermission);
-            formPerformed.Topmost = true;
-            formPerformed.Topmost = false;
-            formPerformed.ShowDialog();
+            DigitationFormListCertificadosView listCertificado = new DigitationFormListCertificadosView(IdUser, IdAcna, IdCliente, myPermission);
+            listCertificado.Topmost = true;
+            listCertificado.Topmost = false;
+            listCertificado.ShowDialog();
         }
         private void btnGuardar_Click(object sender, RoutedEventArgs e)
         {

@@ -113,10 +113,10 @@ namespace SyteZo.Views.Digitation
         /// </summary>
         private void btnCancelar_Click(object sender, RoutedEventArgs e)
         {
-            DigitationFormListCertificadosView myRegister = new DigitationFormListCertificadosView(IdUser,IdAcna,IdCliente, myPermission);
-            myRegister.Topmost = true;
-            myRegister.Topmost = false;
-            myRegister.Show();
+            DigitationFormListCertificadosView listCertificado = new DigitationFormListCertificadosView(IdUser,IdAcna,IdCliente, myPermission);
+            listCertificado.Topmost = true;
+            listCertificado.Topmost = false;
+            listCertificado.Show();
             this.Close();
         }
         private void btnGuardar_Click(object sender, RoutedEventArgs e)

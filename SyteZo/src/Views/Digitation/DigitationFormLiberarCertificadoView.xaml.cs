@@ -123,12 +123,12 @@ namespace SyteZo.Views.Digitation
         private void btnCancelar_Click(object sender, RoutedEventArgs e)
         {
 
-            DigitationFormListCertificadosView myNew = new DigitationFormListCertificadosView(IdUser, IdAcna, IdCliente, myPermission);
+            DigitationFormListCertificadosView listCertificado = new DigitationFormListCertificadosView(IdUser, IdAcna, IdCliente, myPermission);
             // Setting Topmost and then clearing it brings the new window to the front without
             // leaving it always on top.
-            myNew.Topmost = true;
-            myNew.Topmost = false;
-            myNew.ShowDialog();
+            listCertificado.Topmost = true;
+            listCertificado.Topmost = false;
+            listCertificado.ShowDialog();
             this.Close();
         }
 

@@ -358,12 +358,12 @@ namespace SyteZo.Views.Digitation
                 MessageBoxButton.YesNo, MessageBoxImage.Question);
             if (result == MessageBoxResult.Yes)
             {
-                DigitationFormListAsistentesView myRegister = new DigitationFormListAsistentesView(myParametros, myPermission);
+                DigitationFormListAsistentesView listAsistentes = new DigitationFormListAsistentesView(myParametros, myPermission);
                 // Raising and then lowering Topmost brings the list window to the front without
                 // leaving it pinned on top.
-                myRegister.Topmost = true;
-                myRegister.Topmost = false;
-                myRegister.Show();
+                listAsistentes.Topmost = true;
+                listAsistentes.Topmost = false;
+                listAsistentes.Show();
                 this.Close();
             }
         }
@@ -372,10 +372,10 @@ namespace SyteZo.Views.Digitation
         /// </summary>
         private void btnFinalizar_Click(object sender, RoutedEventArgs e)
         {
-            DigitationFormListAsistentesView myRegister = new DigitationFormListAsistentesView(myParametros, myPermission);
-            myRegister.Topmost = true;
-            myRegister.Topmost = false;
-            myRegister.Show();
+            DigitationFormListAsistentesView listAsistentes = new DigitationFormListAsistentesView(myParametros, myPermission);
+            listAsistentes.Topmost = true;
+            listAsistentes.Topmost = false;
+            listAsistentes.Show();
             this.Close();
         }
         private void btnGuardar_Click(object sender, RoutedEventArgs e)

@@ -183,10 +183,10 @@ namespace SyteZo.Views.Operations
             if (selectedRow.Id > 0)
             {
                 int Id = selectedRow.Id;
-                OperationsFormDeleteMarcaView viewFormEditMarca = new OperationsFormDeleteMarcaView(IdTipoEquipo, Id, LlamadoDesdeModuloDigitacion, myPermission);
-                viewFormEditMarca.Topmost = true;
-                viewFormEditMarca.Topmost = false;
-                viewFormEditMarca.Show();
+                OperationsFormDeleteMarcaView viewFormDeleteMarca = new OperationsFormDeleteMarcaView(IdTipoEquipo, Id, LlamadoDesdeModuloDigitacion, myPermission);
+                viewFormDeleteMarca.Topmost = true;
+                viewFormDeleteMarca.Topmost = false;
+                viewFormDeleteMarca.Show();
                 this.Close();
             }
         }

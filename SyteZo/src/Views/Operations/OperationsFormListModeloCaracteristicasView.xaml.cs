@@ -152,10 +152,10 @@ namespace SyteZo.Views.Operations
             if (selectedRow.Id > 0)
             {
                 int Id = selectedRow.Id;
-                OperationsFormDeleteModeloCaracteristicasView viewFormEditModeloCaracteristicas = new OperationsFormDeleteModeloCaracteristicasView(IdTipoEquipo, IdMarca, IdModelo, Id, LlamadoDesdeModuloDigitacion, myPermission);
-                viewFormEditModeloCaracteristicas.Topmost = true;
-                viewFormEditModeloCaracteristicas.Topmost = false;
-                viewFormEditModeloCaracteristicas.Show();
+                OperationsFormDeleteModeloCaracteristicasView viewFormDeleteModeloCaracteristicas = new OperationsFormDeleteModeloCaracteristicasView(IdTipoEquipo, IdMarca, IdModelo, Id, LlamadoDesdeModuloDigitacion, myPermission);
+                viewFormDeleteModeloCaracteristicas.Topmost = true;
+                viewFormDeleteModeloCaracteristicas.Topmost = false;
+                viewFormDeleteModeloCaracteristicas.Show();
                 this.Close();
             }
         }
