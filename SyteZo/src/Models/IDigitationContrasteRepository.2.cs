@@ -5,8 +5,8 @@ namespace SyteZo.Models
     public interface IDigitationContrasteRepository
     {
         string GetByCliente(int _idCliente);
-        DigitationContrasteModel GetBySuministro(int modelo);
-        DigitationContrasteModel GetBySuministroProduccion(int modelo);
+        DigitationContrasteModel GetBySuministro(int idProgramacion);
+        DigitationContrasteModel GetBySuministroProduccion(int idProduccion);
         ObservableCollection<DigitationContrasteModel> GetByProduccionMateriales(int _id);
         ObservableCollection<DigitationContrasteModel> GetByProduccionMaterialesRecupero(int idProduccion);
         /// <summary>
@@ -38,19 +38,19 @@ namespace SyteZo.Models
         ObservableCollection<DigitationContrasteModel> GetByFase(DigitationContrasteModel _parametros);
         ObservableCollection<DigitationContrasteModel> GetByClase(DigitationContrasteModel _parametros);
         /// <summary>
-        /// Resolves a material from its serial number, and needs the client and the production id
+        /// Resolves a material from its serial number, and needs the project and the production id
         /// as well.
         /// </summary>
-        DigitationContrasteModel GetIdMaterial(string serie, int idCliente, int idProduccion);
+        DigitationContrasteModel GetIdMaterial(string serie, int idProyecto, int idProduccion);
         /// <summary>
         /// Unlike the other serial checks, this one takes no material id.
         /// </summary>
-        bool ValidateSerieAlmacen0(string serie, int idCliente);
+        bool ValidateSerieAlmacen0(string serie, int idProyecto);
         /// <summary>
         /// The material id is a string in these serial checks, although material ids are ints
         /// elsewhere in this interface.
         /// </summary>
-        bool ValidateSerieAlmacen(string serie, int idCliente, string idMaterial);
+        bool ValidateSerieAlmacen(string serie, int idProyecto, string idMaterial);
         DigitationContrasteModel ValidateSerieAsignada(string serie, int idCliente, string idMaterial);
         DigitationContrasteModel ValidateSerieProduccion(string serie, int idCliente, string idMaterial);
         /// <summary>

@@ -10,6 +10,6 @@ namespace SyteZo.Models
         bool AuthenticateUser(NetworkCredential credential);
         bool AuthenticateEntorno(NetworkCredential credential);
         LoginModel GetByUsername(string username);
-        LoginModel GetByUsernameEntorno(string username);
+        LoginModel GetByUsernameEntorno(string entornoId);
     }
 }

@@ -19,7 +19,7 @@ namespace SyteZo.Models
         ObservableCollection<OperationsModeloCaracteristicaModel> GetByUnidadMedida();
         bool Validate(OperationsModeloCaracteristicaModel modeloCaracteristicaModel);
         void Add(OperationsModeloCaracteristicaModel modeloCaracteristicaModel);
-        OperationsModeloCaracteristicaModel GetByModeloCaracteristica(int modeloCaracteristicaModel);
+        OperationsModeloCaracteristicaModel GetByModeloCaracteristica(int id);
         /// <summary>
         /// A separate yes-or-no check on the equipment characteristics of a model.
         /// </summary>

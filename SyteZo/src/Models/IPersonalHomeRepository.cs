@@ -22,9 +22,9 @@ namespace SyteZo.Models
         bool ValidateAsignacionAsistente(PersonalHomeModel datos);
         void Add(PersonalHomeModel personalPersonalModel);
         /// <summary>
-        /// Takes an int despite the parameter name dni.
+        /// Takes the person's id (RRHH_Id), not the DNI.
         /// </summary>
-        PersonalHomeModel GetByPersonal(int dni);
+        PersonalHomeModel GetByPersonal(int idPersonal);
         void Edit(PersonalHomeModel personalPersonalModel);
         void Delete(int id);
 

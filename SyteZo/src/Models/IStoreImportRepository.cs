@@ -4,7 +4,7 @@ namespace SyteZo.Models
 {
     public interface IStoreImportRepository
     {
-        ObservableCollection<StoreImportModel> GetByAll(int cliente, string _search, PermissionModel _permissions);
+        ObservableCollection<StoreImportModel> GetByAll(int proyecto, string _search, PermissionModel _permissions);
         ObservableCollection<StoreMaterialModel> GetByMaterial(StoreMaterialModel parametros);
         /// <summary>
         /// Returns an int for the import data instead of a bool.

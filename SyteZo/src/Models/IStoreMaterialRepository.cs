@@ -13,17 +13,17 @@ namespace SyteZo.Models
         ObservableCollection<StoreMaterialModel> GetByCategorias();
         ObservableCollection<StoreMaterialModel> GetBySubCategorias(int categoria);
         /// <summary>
-        /// Unlike GetBySubCategorias, this one also needs the client.
+        /// Unlike GetBySubCategorias, this one also needs the project.
         /// </summary>
-        ObservableCollection<StoreMaterialModel> GetBySubCategoriasNoSeries(int categoria, int cliente);
+        ObservableCollection<StoreMaterialModel> GetBySubCategoriasNoSeries(int categoria, int proyecto);
         ObservableCollection<StoreMaterialModel> GetByAllMaterial(StoreMaterialModel parametros);
         StoreMaterialModel GetByMaterialId(int id);
         ObservableCollection<StoreMaterialModel> GetByMaterial(StoreMaterialModel datos);
         ObservableCollection<StoreMaterialModel> GetByMaterialDisponibleFromResults(StoreMaterialModel datosRecibidos);
         ObservableCollection<StoreMaterialModel> GetByVidaUtilPeriodos();
-        ObservableCollection<StoreMaterialModel> GetByAlmacenMaterial(int _idCliente, int _idCategoria, int _idSubCategoria);
+        ObservableCollection<StoreMaterialModel> GetByAlmacenMaterial(int _idProyecto, int _idCategoria, int _idSubCategoria);
         ObservableCollection<StoreMaterialModel> GetByTecnico(int cliente);
-        bool ValidateAlmacen(int cliente, int material);
+        bool ValidateAlmacen(int proyecto, int material);
         int GetAlmacen(StoreMaterialModel datos);
         bool ValidateNuevoMaterial(StoreMaterialModel datos);
         bool ValidateIngreso(StoreMaterialModel parametros);
@@ -56,7 +56,7 @@ namespace SyteZo.Models
         /// </summary>
         int ValidateSerieMaterial(StoreMaterialModel datos);
         int ValidateSerieMaterialReingreso(StoreMaterialModel datos);
-        ObservableCollection<StoreMaterialModel> GetByAllPrecintos(string dataSearch, int cliente, int filterEstadoPrecinto, PermissionModel permissions);
+        ObservableCollection<StoreMaterialModel> GetByAllPrecintos(string dataSearch, int proyecto, int filterEstadoPrecinto, PermissionModel permissions);
 
         /// <summary>
         /// The reentry edit pairs with ValidateSerieMaterialReingreso, as EditSalidaSerie pairs

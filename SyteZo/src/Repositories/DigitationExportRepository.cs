@@ -416,7 +416,7 @@ namespace SyteZo.Repositories
         /// </summary>
         public DigitationExportModel GetByCliente(int _idCliente)
         {
-            DigitationExportModel _filterAccountSection = null;
+            DigitationExportModel _cliente = null;
             using (var connection = GetConnection())
             using (var command = new MySqlCommand())
             {
@@ -429,7 +429,7 @@ namespace SyteZo.Repositories
                 {
                     if (reader.Read())
                     {
-                        _filterAccountSection = new DigitationExportModel()
+                        _cliente = new DigitationExportModel()
                         {
                             Id = (int)reader["ACLI_Id"],
                             ClienteNombre = reader["ACLI_Nombre"].ToString()
@@ -437,7 +437,7 @@ namespace SyteZo.Repositories
                     }
                 }
             }
-            return _filterAccountSection;
+            return _cliente;
         }
 
         /// <summary>

@@ -155,13 +155,13 @@ namespace SyteZo.Repositories
             using (MySqlConnection connection = GetConnection())
             using (MySqlCommand command = new MySqlCommand())
             {
-                var N1 = "";
+                var whereClause = "";
                 // An empty search drops the WHERE clause and lists every brand. A null search
                 // still adds the clause, with the pattern "%%".
                 if (datoSearch != "")
                 {
-                    N1 = N1 + "WHERE (ma.CM_Marca LIKE @search";
-                    N1 = N1 + " OR ma.CM_Abreviatura LIKE @search)";
+                    whereClause = whereClause + "WHERE (ma.CM_Marca LIKE @search";
+                    whereClause = whereClause + " OR ma.CM_Abreviatura LIKE @search)";
                 }
 
                 connection.Open();
@@ -169,10 +169,10 @@ namespace SyteZo.Repositories
                 // There is no ORDER BY, so Fila follows server order. TipoEquipo and TipoEquipoId
                 // are not loaded here.
                 command.CommandText = "SELECT ma.CM_Id as Id, ma.CM_Marca as Marca, ma.CM_Abreviatura as Abreviatura, ma.CM_FechaActualizacion as FechaActualizacion, ma.CM_Fecha as Fecha " +
-                                      "FROM C_Marca ma  " + N1;
+                                      "FROM C_Marca ma  " + whereClause;
                 // The term is wrapped for a substring match: "ab" becomes "%ab%" and matches
                 // "Tabla" or "AB-1". A % or _ typed by the user also acts as a wildcard.
-                if (N1 != "") command.Parameters.AddWithValue("@search", "%" + datoSearch + "%");
+                if (whereClause != "") command.Parameters.AddWithValue("@search", "%" + datoSearch + "%");
                 try
                 {
                     using (MySqlDataReader dr = command.ExecuteReader())
