@@ -108,10 +108,10 @@ namespace SyteZo.Views.Configuration
                     StateDelete = false;
 
                     //Validar Permiso con Usuario
-                    Boolean valvalorUsuario = myRepository.ValidatePermisoUsuario(IdRegistro);
+                    Boolean tieneUsuarios = myRepository.ValidatePermisoUsuario(IdRegistro);
                     // A permission that still has users assigned is never deleted. That check
                     // comes before any existence check or delete.
-                    if (!valvalorUsuario)
+                    if (!tieneUsuarios)
                     {
                         Boolean valDelete = myRepository.ValidateDelete(IdRegistro);
                         if (!valDelete)

@@ -158,14 +158,14 @@ namespace SyteZo.Views.Configuration
                             ConfigurationClientesNormasModel identify = myRepository.GetByAcna(this.datosRegistro);
                             if (identify.Id > 0)
                             {
-                                // Adds ten field settings, all with state "1"; operator type is
+                                // Adds ten field settings, all with Efectivo "1"; NoEfectivo is
                                 // "1" for fields 1-5, 8 and 10, and "2" for 6, 7 and 9.
                                 for (int i = 1; i <= 10; i++)
                                 {
-                                    string stateIncoming = "1";
-                                    string typeOperator = "2";
-                                    if(!(i > 5 && i != 8) ||(i == 10)) typeOperator = "1";
-                                    myRepository.AddConfigurationCampos(identify.Id,i, stateIncoming, typeOperator);
+                                    string valorEfectivo = "1";
+                                    string valorNoEfectivo = "2";
+                                    if(!(i > 5 && i != 8) ||(i == 10)) valorNoEfectivo = "1";
+                                    myRepository.AddConfigurationCampos(identify.Id,i, valorEfectivo, valorNoEfectivo);
                                 }
                                 myRepository.AddConfigurationExportacion(identify.Id);
                                 // StateAdd becomes true only after all ten fields and the export

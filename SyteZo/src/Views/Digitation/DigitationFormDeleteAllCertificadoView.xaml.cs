@@ -246,15 +246,15 @@ namespace SyteZo.Views.Digitation
                             {
                                 // True means the certificate is linked, and linked certificates
                                 // are never deleted.
-                                var validateCheckCer2 = myRepository.ValidateCheckCertificado(certificado.Id);
-                                if (!validateCheckCer2)
+                                var certificadoLigado = myRepository.ValidateCheckCertificado(certificado.Id);
+                                if (!certificadoLigado)
                                 {
                                     query.Id = certificado.Id;
                                     myRepository.Delete(query.Id);
                                     // A deletion counts only if the number no longer validates
                                     // afterwards.
-                                    var guardar2 = myRepository.Validate(query);
-                                    if (!guardar2)
+                                    var existeTrasEliminar = myRepository.Validate(query);
+                                    if (!existeTrasEliminar)
                                     {
                                         deleteCount++;
                                     }

@@ -145,12 +145,12 @@ namespace SyteZo.Views.Digitation
 
         private void comboFormatoConsolidado_Change(object sender, SelectionChangedEventArgs e)
         {
-            habilitarImport();
+            habilitarExport();
         }
 
         private void txtDesde_KeyUp(object sender, KeyEventArgs e)
         {
-            habilitarImport();
+            habilitarExport();
         }
 
 
@@ -159,7 +159,7 @@ namespace SyteZo.Views.Digitation
         /// dd/MM/yyyy or an SST is typed. Guardar is hidden on every call, so it reappears only
         /// after Continuar finds records.
         /// </summary>
-        public void habilitarImport()
+        public void habilitarExport()
         {
             int errorCombos = 0;
 

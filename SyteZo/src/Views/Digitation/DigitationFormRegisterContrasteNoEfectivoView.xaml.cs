@@ -959,10 +959,10 @@ namespace SyteZo.Views.Digitation
                 else
                 {
                     // Drops leftover mask underscores, so a half-typed "1_" becomes "1".
-                    Regex removespace = new Regex("(\\\\|\\_|\\.)");
-                    t_day = removespace.Replace(t_day.ToString(), "");
-                    t_month = removespace.Replace(t_month.ToString(), "");
-                    t_year = removespace.Replace(t_year.ToString(), "");
+                    Regex regexMascara = new Regex("(\\\\|\\_|\\.)");
+                    t_day = regexMascara.Replace(t_day.ToString(), "");
+                    t_month = regexMascara.Replace(t_month.ToString(), "");
+                    t_year = regexMascara.Replace(t_year.ToString(), "");
 
                     // With current year Y, an empty year becomes Y. Any year other than Y or Y-1
                     // is also replaced by Y, so only this year and last year survive.

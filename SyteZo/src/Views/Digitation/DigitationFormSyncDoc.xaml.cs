@@ -86,13 +86,13 @@ namespace SyteZo.Views.Digitation
             this.myRepository = new DigitationSyncDocRepository();
             this.IdAcna = _idAcna;
 
-            // If no certificate exists for this acna, client, standard and year stay 0.
-            DigitationSyncDocModel _certificado = myRepository.GetByAcna(this.IdAcna);
-            if (_certificado != null)
+            // If no ADM_ClienteNormaAnio row has this acna id, client, standard and year stay 0.
+            DigitationSyncDocModel _acna = myRepository.GetByAcna(this.IdAcna);
+            if (_acna != null)
             {
-                this.IdCliente = _certificado.ClienteId;
-                this.IdNorma = _certificado.NormaId;
-                this.IdAnio = _certificado.AnioId;
+                this.IdCliente = _acna.ClienteId;
+                this.IdNorma = _acna.NormaId;
+                this.IdAnio = _acna.AnioId;
             }
             this.filesToUpload = new List<string>();
 

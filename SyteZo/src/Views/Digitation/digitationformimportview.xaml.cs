@@ -560,20 +560,20 @@ namespace SyteZo.Views.Digitation
                     myRepository.AddSemana(datosSemana);
                 }
 
-                DigitationImportModel dataSign = myRepository.GetBySemana(datosSemana);
+                DigitationImportModel semanaGuardada = myRepository.GetBySemana(datosSemana);
 
                 // The header is written only when the stored week text equals the capitalized
                 // input exactly and the id is positive.
-                if (dataSign.Semana == datosSemana.Semana && dataSign.SemanaId > 0)
+                if (semanaGuardada.Semana == datosSemana.Semana && semanaGuardada.SemanaId > 0)
                 {
-                    datosSemana.SemanaId = dataSign.SemanaId;
+                    datosSemana.SemanaId = semanaGuardada.SemanaId;
                     //agregando cabecera
                     myRepository.AddSemanaDetalle(datosSemana);
 
-                    DigitationImportModel dataSignInterna = myRepository.GetBySemanaDetalle(datosSemana);
+                    DigitationImportModel semanaDetalleGuardada = myRepository.GetBySemanaDetalle(datosSemana);
                     // Rows are stored only after the header read back carries the same random
                     // code. Each row is its own Add call, keyed by that SemanaId and code.
-                    if (dataSignInterna.Codigo == datosSemana.Codigo && dataSignInterna.SemanaId > 0)
+                    if (semanaDetalleGuardada.Codigo == datosSemana.Codigo && semanaDetalleGuardada.SemanaId > 0)
                     {
                         foreach (DataRow r in table.Rows)
                         {
@@ -597,7 +597,7 @@ namespace SyteZo.Views.Digitation
                             oBE.Observacion = table.Columns.Contains("OBSERVACION") ? r["OBSERVACION"].ToString() : ""; ;
                             oBE.Tecnico = table.Columns.Contains("DNI TECNICO") ? r["DNI TECNICO"].ToString() : ""; ;
 
-                            myRepository.Add(dataSignInterna.SemanaId, datosSemana.Codigo, oBE);                     
+                            myRepository.Add(semanaDetalleGuardada.SemanaId, datosSemana.Codigo, oBE);                     
                         }
 
                         // Any path that does not reach this line leaves StateAdd false, and the

@@ -191,11 +191,11 @@ namespace SyteZo.Views.Operations
                         }
                     }
                 }
-                catch (Exception actff)
+                catch (Exception ex)
                 {
                     // Errors are shown here and not rethrown, so the completed handler only sees
                     // StateDelete.
-                    MessageBox.Show(actff.Message, "no se pudo eliminar los datos");
+                    MessageBox.Show(ex.Message, "no se pudo eliminar los datos");
                 }
             });
         }

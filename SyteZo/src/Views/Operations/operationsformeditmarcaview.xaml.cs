@@ -212,11 +212,11 @@ namespace SyteZo.Views.Operations
 
                     }
                 }
-                catch (Exception actff)
+                catch (Exception ex)
                 {
                     // Errors are shown here and not rethrown, so the completed handler only sees
                     // StateEdit.
-                    MessageBox.Show(actff.Message, "no se pudo actualizar los datos");
+                    MessageBox.Show(ex.Message, "no se pudo actualizar los datos");
                 }
             });
         }

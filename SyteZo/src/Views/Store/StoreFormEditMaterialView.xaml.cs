@@ -200,9 +200,9 @@ namespace SyteZo.Views.Store
                     };
                     // True means another item with this name already exists in the same category
                     // and subcategory, so nothing is saved.
-                    bool passValidate = myRepository.ValidateNuevoMaterial(myMaterial);
+                    bool existeMaterial = myRepository.ValidateNuevoMaterial(myMaterial);
 
-                    if (passValidate)
+                    if (existeMaterial)
                     {
                         StateAdd = false;
                         message = "Ya existe un Item (Material, EPP, Herramienta con el mismo nombre, misma categoria y subcategoria).";
@@ -213,8 +213,8 @@ namespace SyteZo.Views.Store
 
                         // The check is repeated after the edit; finding the name now confirms it
                         // was stored and marks success.
-                        passValidate = myRepository.ValidateNuevoMaterial(myMaterial);
-                        if (passValidate)
+                        existeMaterial = myRepository.ValidateNuevoMaterial(myMaterial);
+                        if (existeMaterial)
                         {
                             StateAdd = true;
                         }

@@ -490,7 +490,7 @@ namespace SyteZo.Views.Store
                 for (long i = 0; i <= rango; i++)
                 {
                     long serieActual = desde + i;
-                    StoreMaterialModel Ts = new StoreMaterialModel
+                    StoreMaterialModel serieMaterial = new StoreMaterialModel
                     {
                         Serie = serieActual.ToString(),
                         ClienteId = this.IdCliente,
@@ -498,20 +498,20 @@ namespace SyteZo.Views.Store
                         ProyectoId = this.IdProyecto
                     };
                     Console.WriteLine("entra #12");
-                    int resultado = myRepository.ValidateSerieMaterialReingreso(Ts);
+                    int resultado = myRepository.ValidateSerieMaterialReingreso(serieMaterial);
 
                     // A positive result is the record Id, kept on the model so
                     // EditSalidaSerieReingreso can update that record.
                     if (resultado > 0)
                     {
                         count += 1;
-                        Ts.Id = resultado;
-                        _listar.Add(Ts);
+                        serieMaterial.Id = resultado;
+                        _listar.Add(serieMaterial);
                     }
                     else
                     {
                         // Builds a comma-separated list with no leading separator.
-                        _serieNoExistente += (!string.IsNullOrEmpty(_serieNoExistente) ? ", " : "") + Ts.Serie;
+                        _serieNoExistente += (!string.IsNullOrEmpty(_serieNoExistente) ? ", " : "") + serieMaterial.Serie;
                         StateSeriesNoExistentes = true;
                     }
                 }

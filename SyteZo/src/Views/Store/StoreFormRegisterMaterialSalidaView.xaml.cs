@@ -426,7 +426,7 @@ namespace SyteZo.Views.Store
                     long currentValue = startValue + i; // Valor actual en el rango
 
                     // Crear el modelo y configurar la serie
-                    StoreMaterialModel _count = new StoreMaterialModel()
+                    StoreMaterialModel serieMaterial = new StoreMaterialModel()
                     {
                         Serie = currentValue.ToString(),
                         ClienteId = IdCliente,
@@ -435,19 +435,19 @@ namespace SyteZo.Views.Store
                     };
 
                     // Validar si la serie existe
-                    int id = myRepository.ValidateSerieMaterial(_count);
+                    int id = myRepository.ValidateSerieMaterial(serieMaterial);
                     if (id > 0)
                     {
                         result++; // Incrementar el resultado si la serie es válida
-                        _count.Id = id;
+                        serieMaterial.Id = id;
                         // Found series accumulate in _listar with their id. addAsignarMaterial
                         // later stamps every entry with the salida id.
-                        _listar.Add(_count);
+                        _listar.Add(serieMaterial);
                     }
                     else
                     {
                         // Agregar la serie no válida a la lista con una coma como separador
-                        _serieNoExistente += (!string.IsNullOrEmpty(_serieNoExistente) ? ", " : "") + _count.Serie;
+                        _serieNoExistente += (!string.IsNullOrEmpty(_serieNoExistente) ? ", " : "") + serieMaterial.Serie;
                         StateSeriesNoExistentes = true;
                     }
                 }
