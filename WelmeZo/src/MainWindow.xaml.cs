@@ -158,7 +158,9 @@ namespace WelmeZo
                             if (!Directory.Exists(destinationDirectory))
                                 Directory.CreateDirectory(destinationDirectory);
 
-                            entry.ExtractToFile(destinationPath, true);
+                            // The file work runs on the thread pool; the progress lines below run
+                            // back on the window's thread, which repaints between files.
+                            await Task.Run(() => entry.ExtractToFile(destinationPath, true));
                             processedFiles++;
 
                             // Integer percentage. Three of eight files gives 300 / 8 = 37. Folder
@@ -247,7 +249,7 @@ namespace WelmeZo
                             File.Delete(destinationFilePath);
                         }
 
-                        File.Copy(filePath, destinationFilePath, true);
+                        await Task.Run(() => File.Copy(filePath, destinationFilePath, true));
                         File.AppendAllText(logFile, $"Copiado: {destinationFilePath}\n");
                         processedFiles++;
 

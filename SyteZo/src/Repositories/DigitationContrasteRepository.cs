@@ -417,8 +417,8 @@ namespace SyteZo.Repositories
         }
 
         /// <summary>
-        /// Lists crews for a client, one per OAC_Id, and fills CuadrillaId rather than Id. The
-        /// returned collection is never null.
+        /// Lists crews for a client assigned on the given date, one per OAC_Id, and fills
+        /// CuadrillaId rather than Id. The returned collection is never null.
         /// </summary>
         public ObservableCollection<DigitationContrasteModel> GetByInspector(int _idCliente, string _fechaAsignada)
         {
@@ -442,9 +442,10 @@ namespace SyteZo.Repositories
                     // NULL. The result reads "Paterno Materno, Nombre", with the second name
                     // appended only when present. Rows are distinct per OAC_Id and sorted by
                     // paternal surname.
-                    cmd.CommandText = @"SELECT distinct(ac.OAC_Id) AS Id, CONCAT(p.RRHH_ApellidoPaterno, ' ', p.RRHH_ApellidoMaterno, ', ', p.RRHH_Nombre, COALESCE(CONCAT(' ', p.RRHH_SegundoNombre), '')) AS NombreInspector FROM O_AsignacionCuadrilla ac INNER JOIN RRHH_Personal p ON ac.RRHH_Id=p.RRHH_Id WHERE ac.ACLI_Id=@cliente  ORDER BY p.RRHH_ApellidoPaterno ASC";
+                    cmd.CommandText = @"SELECT distinct(ac.OAC_Id) AS Id, CONCAT(p.RRHH_ApellidoPaterno, ' ', p.RRHH_ApellidoMaterno, ', ', p.RRHH_Nombre, COALESCE(CONCAT(' ', p.RRHH_SegundoNombre), '')) AS NombreInspector FROM O_AsignacionCuadrilla ac INNER JOIN RRHH_Personal p ON ac.RRHH_Id=p.RRHH_Id WHERE ac.ACLI_Id=@cliente AND ac.OAC_FechaAsignada=@fecha ORDER BY p.RRHH_ApellidoPaterno ASC";
 
                     cmd.Parameters.AddWithValue("@cliente", _idCliente);
+                    cmd.Parameters.AddWithValue("@fecha", fechaAsignada.Date);
 
                     try
                     {

@@ -20,8 +20,7 @@ namespace SyteZo.Repositories
         /// <summary>
         /// Returns one row per programmed supply, taking at most one non-draft production record
         /// each, filtered by the given ACNA and optionally by outcome, SST and inspection date
-        /// range. On any error it returns whatever rows were read before the failure, which may be
-        /// none.
+        /// range. Any error is rethrown to the caller.
         /// </summary>
         public ObservableCollection<DigitationExportModel> GetByAll(DigitationExportModel exportFilter)
         {
@@ -258,7 +257,7 @@ namespace SyteZo.Repositories
                                 {
                                     // DateTime.Parse uses the current culture, so it must read the
                                     // dd/MM/yyyy text day first. A failure throws into the outer
-                                    // catch and ends the read with the rows collected so far.
+                                    // catch, which rethrows it.
                                     var inicioPromedio = DateTime.Parse(reader["HoraInicioDigitacion"].ToString());
                                     var finPromedio = DateTime.Parse(reader["HoraFinDigitacion"].ToString());
 
@@ -398,9 +397,10 @@ namespace SyteZo.Repositories
                 }
                 catch (Exception ex)
                 {
-                    // The exception is written to the console and not rethrown, so callers cannot
-                    // tell a failed query from an empty or partial result.
+                    // The exception is written to the console and rethrown, so a failed read never
+                    // reaches the caller as an empty or partial result.
                     Console.WriteLine("Error: " + ex.Message);
+                    throw;
                 }
                 finally
                 {

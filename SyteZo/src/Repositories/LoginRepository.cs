@@ -51,8 +51,9 @@ namespace SyteZo.Repositories
                     {
                         connection.Open();
                         command.Connection = connection;
-                        command.CommandText = "SELECT * FROM ADM_EntornoPermiso WHERE AEP_Id = @myEntorno";
+                        command.CommandText = "SELECT * FROM ADM_EntornoPermiso WHERE AEP_Id = @myEntorno AND U_Id = @myUsuario";
                         command.Parameters.Add("@myEntorno", MySqlDbType.VarChar).Value = credential.UserName;
+                        command.Parameters.Add("@myUsuario", MySqlDbType.VarChar).Value = credential.Password;
                         authenticated = command.ExecuteScalar() != null;
                     }
                 }

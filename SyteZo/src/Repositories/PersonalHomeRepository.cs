@@ -304,7 +304,7 @@ namespace SyteZo.Repositories
                     connection.Open();
                     command.Connection = connection;
 
-                    command.CommandText = "select * from RRHH_Personal rh inner join O_AsignacionCuadrilla a on rh.RRHH_Id=a.RRHH_Id where rh.RRHH_Dni=@NumeroDocumento ";
+                    command.CommandText = "select * from RRHH_Personal rh inner join O_AsignacionAsistente a on rh.RRHH_Id=a.RRHH_Id where rh.RRHH_Dni=@NumeroDocumento ";
                     command.Parameters.Add("@NumeroDocumento", MySqlDbType.VarChar).Value = datos.Dni;
                     valor = (command.ExecuteScalar() == null ? 0 : 1) == 0 ? false : true;
                 }

@@ -422,7 +422,7 @@ namespace SyteZo.ViewModel
         {
             try
             {
-                bool validEnv = userRepository.AuthenticateEntorno(new NetworkCredential(EntornoPermiso, "2050"));
+                bool validEnv = userRepository.AuthenticateEntorno(new NetworkCredential(EntornoPermiso, CurrentUserAccount.UserId.ToString()));
                 if (validEnv)
                 {
                     System.Threading.Thread.CurrentPrincipal = new System.Security.Principal.GenericPrincipal(new System.Security.Principal.GenericIdentity(EntornoPermiso), null);

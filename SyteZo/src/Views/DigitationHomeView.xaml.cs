@@ -37,7 +37,6 @@ namespace SyteZo.Views
             InitializeComponent();
             myRepositoryPermission = new PermissionRepository();
             myRepository = new DigitationHomeRepository();
-            IdPermission = int.Parse(MyPermissionId.Text);
 
             // Every action starts as "Collapsed", so when no permission record is found, nothing
             // is shown.
@@ -48,6 +47,7 @@ namespace SyteZo.Views
 
             if (!(MyPermissionId.Text == ""))
             {
+                IdPermission = int.Parse(MyPermissionId.Text);
                 var _record = myRepositoryPermission.GetByPermission(IdModulo, IdPermission);
                 // A null record leaves the collapsed defaults in place.
                 if (!(_record == null))

@@ -42,10 +42,6 @@ namespace SyteZo.Views
             myRepositoryPermission = new PermissionRepository();
             myRepository = new PersonalHomeRepository();
 
-            // The hidden TextBlocks hold ids as text, "0" by default; int.Parse throws
-            // FormatException on any non-numeric text.
-            IdPermission = int.Parse(MyPermissionId.Text);
-
             // Every action starts hidden and stays hidden unless the repository returns a
             // permission model for this module.
             myPermission.PermissionRegistrar = "Collapsed";
@@ -55,6 +51,9 @@ namespace SyteZo.Views
 
             if (MyPermissionId.Text != "")
             {
+                // The hidden TextBlocks hold ids as text, "0" by default; int.Parse throws
+                // FormatException on any non-numeric text.
+                IdPermission = int.Parse(MyPermissionId.Text);
                 PermissionModel myPermissionTemp = myRepositoryPermission.GetByPermission(IdModulo, IdPermission)!;
                 if (myPermissionTemp != null)
                 {

@@ -34,6 +34,13 @@ namespace SyteZo.Views.Digitation
         private string PermissionEditar;
         private string PermissionEliminar;
         private bool deleteAll = false;
+        /// <summary>
+        /// Read from the controls on the UI thread when the worker starts, so the deletes can run
+        /// off it.
+        /// </summary>
+        private bool dentroAlcance;
+        private object anioSeleccionado;
+        private string anioNombre;
 
         //parametros de permisos de visualizacion para la ventana
         private PermissionModel myPermission = new PermissionModel();
@@ -123,10 +130,9 @@ namespace SyteZo.Views.Digitation
             {
                 MessageBox.Show("Campo Desde está vacío");
             }
-            else if (txtHasta.Text.Length > 0 && txtDesde.Text.Length > 0 && int.Parse(txtHasta.Text) < int.Parse(txtDesde.Text))
+            else if (txtHasta.Text.Length > 0 && txtDesde.Text.Length > 0 && int.TryParse(txtHasta.Text, out int numHasta) && int.TryParse(txtDesde.Text, out int numDesde) && numHasta < numDesde)
             {
-                var numHasta = int.Parse(txtHasta.Text);
-                var numDesde = int.Parse(txtDesde.Text);
+                // Text that is not a number skips this swap; deleteCertificate then reports it.
                 txtDesde.Text = numHasta.ToString();
                 txtHasta.Text = numDesde.ToString();
             }
@@ -211,13 +217,13 @@ namespace SyteZo.Views.Digitation
                         // Pads to six digits: 42 becomes "000042". Larger values keep all their
                         // digits.
                         var zero = item.ToString("000000");
-                        if (checkDentroAlcance.IsChecked.GetValueOrDefault())
+                        if (dentroAlcance)
                         {
-                            query.AnioAsignadoId = (int)comboAnio.SelectedValue;
+                            query.AnioAsignadoId = (int)anioSeleccionado;
                             query.DentroAlcance = true;
                             // In-scope numbers take the form "<Año text>-000042". This must match
                             // the prefix used by the bulk delete.
-                            certificadoNro = comboAnio.Text + "-" + zero;
+                            certificadoNro = anioNombre + "-" + zero;
                         }
                         else
                         {
@@ -285,40 +291,45 @@ namespace SyteZo.Views.Digitation
 
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            // Runs on the UI thread through the dispatcher so the text boxes, checkbox and combo
-            // can be read.
+            // Only reading the text boxes, checkbox and combo runs on the UI thread through the
+            // dispatcher; the deletes run on the worker thread, so the loading panel is drawn.
+            string[] rangos = null;
             this.Dispatcher.Invoke(() =>
             {
-                certificadoNoExistente = string.Empty;
-                if (!deleteAll)
+                dentroAlcance = checkDentroAlcance.IsChecked.GetValueOrDefault();
+                anioSeleccionado = comboAnio.SelectedValue;
+                anioNombre = comboAnio.Text;
+                rangos = new[] { txtDesde.Text, txtHasta.Text, txtDesde2.Text, txtHasta2.Text, txtDesde3.Text, txtHasta3.Text, txtDesde4.Text, txtHasta4.Text, txtDesde5.Text, txtHasta5.Text };
+            });
+            certificadoNoExistente = string.Empty;
+            if (!deleteAll)
+            {
+                // The five ranges run in order, and blank rows are skipped by the empty-Desde
+                // check.
+                deleteCertificate(rangos[0], rangos[1]);
+                deleteCertificate(rangos[2], rangos[3]);
+                deleteCertificate(rangos[4], rangos[5]);
+                deleteCertificate(rangos[6], rangos[7]);
+                deleteCertificate(rangos[8], rangos[9]);
+            }
+            else
+            {
+                //instanciamos el repositorio
+                myRepository = new DigitationCertificadoRepository();
+                if (dentroAlcance)
                 {
-                    // The five ranges run in order, and blank rows are skipped by the empty-Desde
-                    // check.
-                    deleteCertificate(txtDesde.Text, txtHasta.Text);
-                    deleteCertificate(txtDesde2.Text, txtHasta2.Text);
-                    deleteCertificate(txtDesde3.Text, txtHasta3.Text);
-                    deleteCertificate(txtDesde4.Text, txtHasta4.Text);
-                    deleteCertificate(txtDesde5.Text, txtHasta5.Text);
+                    string certificadoNro = anioNombre + "-";
+                    // Set before the call, so bulk mode always reports success however many
+                    // rows are removed.
+                    deleteCount = 1;
+                    myRepository.DeleteAllCertificados(certificadoNro);
                 }
                 else
                 {
-                    //instanciamos el repositorio
-                    myRepository = new DigitationCertificadoRepository();
-                    if (checkDentroAlcance.IsChecked.GetValueOrDefault())
-                    {
-                        string certificadoNro = comboAnio.Text + "-";
-                        // Set before the call, so bulk mode always reports success however many
-                        // rows are removed.
-                        deleteCount = 1;
-                        myRepository.DeleteAllCertificados(certificadoNro);
-                    }
-                    else
-                    {
-                        deleteCount = 1;
-                        myRepository.DeleteAllCertificadosSinAlcance();
-                    }
+                    deleteCount = 1;
+                    myRepository.DeleteAllCertificadosSinAlcance();
                 }
-            });
+            }
         }
         /// <summary>
         /// Raised on the UI thread. It switches to result mode and shows Finalizar in place of

@@ -246,8 +246,9 @@ namespace SyteZo.Views.Digitation
                     if (txtAnioFabricacionInstalado.Text != string.Empty && txtAnioFabricacionInstalado.Text != "NT" && txtAnioFabricacionInstalado.Text != "-")
                     {
                         // The accepted range is 1950 up to the current year. 1949 is rejected, and
-                        // so is any year after the one returned by DateTime.Today.
-                        if (int.Parse(txtAnioFabricacionInstalado.Text) < 1950)
+                        // so is any year after the one returned by DateTime.Today. Text that is not
+                        // a whole number gets the first message.
+                        if (!int.TryParse(txtAnioFabricacionInstalado.Text, out int anioFabricacion) || anioFabricacion < 1950)
                         {
                             MessageBox.Show("El Año De Fabricación del medidor instalado es menor que 1950. Ingrese un valor válido.", "Error");
                             txtAnioFabricacionInstalado.Text = string.Empty;
@@ -258,7 +259,7 @@ namespace SyteZo.Views.Digitation
                             validateItemMedidorInstalado(8);
                             return;
                         }
-                        if (int.Parse(txtAnioFabricacionInstalado.Text) > int.Parse(DateTime.Today.ToString("yyyy")))
+                        if (anioFabricacion > int.Parse(DateTime.Today.ToString("yyyy")))
                         {
                             MessageBox.Show("El Año De Fabricación del medidor instalado es mayor que el año actual. Ingrese un valor válido.", "Error");
                             txtAnioFabricacionInstalado.Text = string.Empty;

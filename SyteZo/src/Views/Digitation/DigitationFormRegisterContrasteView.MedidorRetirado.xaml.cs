@@ -100,6 +100,10 @@ namespace SyteZo.Views.Digitation
                 {
                     if (!string.IsNullOrEmpty(this.comboMarcaRetirado.Text))
                     {
+                        // Dependent fields are cleared before the lookup, so lists and values from
+                        // a previous brand do not survive a change of brand.
+                        if (!this.loadInit) LimpiarCamposItemMedidorRetirado(1);
+
                         // SelectedValue is unboxed straight to int, so the combo's value must be a
                         // boxed int or the cast throws.
                         var datos = new DigitationContrasteModel
@@ -647,10 +651,11 @@ namespace SyteZo.Views.Digitation
                     // "NT" and "-" are taken as entries that skip the range checks.
                     if (this.txtAnioFabricacionRetirado.Text != string.Empty && this.txtAnioFabricacionRetirado.Text != "NT" && this.txtAnioFabricacionRetirado.Text != "-")
                     {
-                        // The accepted range is 1950 to the current year, both inclusive. Each
-                        // rejection calls validateItemMedidorRetirado(8) itself, because the
-                        // return skips the call at the end.
-                        if (int.Parse(this.txtAnioFabricacionRetirado.Text) < 1950)
+                        // The accepted range is 1950 to the current year, both inclusive. Text that
+                        // is not a whole number gets the first message. Each rejection calls
+                        // validateItemMedidorRetirado(8) itself, because the return skips the call
+                        // at the end.
+                        if (!int.TryParse(this.txtAnioFabricacionRetirado.Text, out int anioFabricacion) || anioFabricacion < 1950)
                         {
                             MessageBox.Show("El Año De Fabricación del medidor retirado es menor que 1950. Ingrese un valor válido.", "Error");
                             this.txtAnioFabricacionRetirado.Text = string.Empty;
@@ -659,7 +664,7 @@ namespace SyteZo.Views.Digitation
                             this.validateItemMedidorRetirado(8);
                             return;
                         }
-                        if (int.Parse(this.txtAnioFabricacionRetirado.Text) > int.Parse(DateTime.Today.ToString("yyyy")))
+                        if (anioFabricacion > int.Parse(DateTime.Today.ToString("yyyy")))
                         {
                             MessageBox.Show("El Año De Fabricación del medidor retirado es mayor que el año actual. Ingrese un valor válido.", "Error");
                             this.txtAnioFabricacionRetirado.Text = string.Empty;

@@ -103,7 +103,7 @@ namespace SyteZo.Views.Personal
                 {
                     //una verificacion antes de eliminar
                     bool validacionInspector = myRepository.ValidateAsignacionInspector(myvalidar);
-                    bool validacionAlmacenero= myRepository.ValidateAsignacionInspector(myvalidar);
+                    bool validacionAlmacenero= myRepository.ValidateAsignacionAsistente(myvalidar);
                     // The delete proceeds only when both assignment checks return false.
                     if (validacionInspector == false && validacionAlmacenero == false)
                     {

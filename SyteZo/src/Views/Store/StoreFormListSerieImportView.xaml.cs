@@ -141,8 +141,8 @@ namespace SyteZo.Views.Store
                       // Trim makes a whitespace-only search reach the repository as an empty
                       // string.
                       string Search = this.txtSearch.Text.Trim();
-                      StateList = true;
                     _listar = myRepository.GetByAll(IdProyecto,Search, myPermission);
+                      StateList = true;
                 }
                 catch (Exception EX)
                 {

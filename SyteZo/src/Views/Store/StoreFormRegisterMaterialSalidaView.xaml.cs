@@ -171,8 +171,7 @@ namespace SyteZo.Views.Store
                 if (almacenMaterial > 0 && cantidad > 0)
                 {
                     // The three flags are reset on every call, and worker_DoWork calls this once
-                    // per row. After a multi-row save, StateAdd therefore reports only the last
-                    // row processed.
+                    // per row, so StateAdd reports only this row; worker_DoWork combines the rows.
                     StateAdd = false; StateExistencia = false; StateCuadrilla = false;
 
                     // TransaccionId is a random value from 10 to 10,000,000 inclusive, since the
@@ -635,11 +634,15 @@ namespace SyteZo.Views.Store
                 if (panelInputMaterial.Visibility == Visibility.Visible)
                 {
                     // Each tuple is saved on its own, so one failing row does not stop the others.
+                    // StateAdd ends true only when every row was registered.
                     var materialesValidos = ObtenerMaterialesValidos();
+                    bool todosRegistrados = materialesValidos.Count > 0;
                     foreach (var (almacenMaterial, cantidad, vidautilCantidad, vidautilPeriodo) in materialesValidos)
                     {
                         addAsignarMaterial(almacenMaterial, cantidad, vidautilCantidad, vidautilPeriodo);
+                        todosRegistrados = todosRegistrados && StateAdd;
                     }
+                    StateAdd = todosRegistrados;
                 }
                 else
                 {
@@ -781,6 +784,8 @@ namespace SyteZo.Views.Store
                     return;
                 }
                 errorMessageSerie.Visibility = Visibility.Hidden;
+                // Al corregir un rango de series, Guardar vuelve a mostrarse para validarlo de nuevo.
+                if (panelInputSerie.Visibility == Visibility.Visible) btnGuardar.Visibility = Visibility.Visible;
                 if (panelInputSerie.Visibility != Visibility.Visible)
                 {
                     // Ejecutar lógica solo si el texto del TextBox no está vacío
@@ -805,7 +810,7 @@ namespace SyteZo.Views.Store
                         var _existencia = myRepository.ValidateExistencia(_material);
                         // The quantity is read from the row's txtCantidad box found by tag, not
                         // from the sender.
-                        int _cantidad = int.Parse(_currentTextBox.Text); // Parsear el texto del TextBox
+                        if (!int.TryParse(_currentTextBox.Text, out int _cantidad)) return; // Parsear el texto del TextBox
 
                         // Ajustar visibilidad de mensajes y botones
                         if (_existencia >= _cantidad && _existencia > 0)
