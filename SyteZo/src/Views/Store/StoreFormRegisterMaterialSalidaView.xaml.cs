@@ -784,8 +784,6 @@ namespace SyteZo.Views.Store
                     return;
                 }
                 errorMessageSerie.Visibility = Visibility.Hidden;
-                // Al corregir un rango de series, Guardar vuelve a mostrarse para validarlo de nuevo.
-                if (panelInputSerie.Visibility == Visibility.Visible) btnGuardar.Visibility = Visibility.Visible;
                 if (panelInputSerie.Visibility != Visibility.Visible)
                 {
                     // Ejecutar lógica solo si el texto del TextBox no está vacío
@@ -798,6 +796,10 @@ namespace SyteZo.Views.Store
                             return;
                         }
 
+                        // The quantity is read from the row's txtCantidad box found by tag, not
+                        // from the sender.
+                        if (!int.TryParse(_currentTextBox.Text, out int _cantidad)) return; // Parsear el texto del TextBox
+
                         // Construir modelo y validar existencia
                         myRepository = new StoreMaterialRepository();
                         var _material = new StoreMaterialModel
@@ -808,9 +810,6 @@ namespace SyteZo.Views.Store
                         };
 
                         var _existencia = myRepository.ValidateExistencia(_material);
-                        // The quantity is read from the row's txtCantidad box found by tag, not
-                        // from the sender.
-                        if (!int.TryParse(_currentTextBox.Text, out int _cantidad)) return; // Parsear el texto del TextBox
 
                         // Ajustar visibilidad de mensajes y botones
                         if (_existencia >= _cantidad && _existencia > 0)
@@ -822,6 +821,11 @@ namespace SyteZo.Views.Store
                             _errorTextBlock.Visibility = Visibility.Visible;
                         }
                     }
+                }
+                else
+                {
+                    // Al corregir un rango de series, Guardar vuelve a mostrarse para validarlo de nuevo.
+                    btnGuardar.Visibility = Visibility.Visible;
                 }
             }
         }
